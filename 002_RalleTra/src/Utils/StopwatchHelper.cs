@@ -1,0 +1,40 @@
+using System;
+using System.Diagnostics;
+
+namespace RalleTra.Utils
+{
+    public class StopwatchHelper: Stopwatch
+    {
+        public StopwatchHelper()
+            : base()
+        {
+            this.Start();
+        }
+
+
+        public string ElapsedTime()
+        {
+            TimeSpan ts = this.Elapsed;
+            string currentTime;
+            currentTime = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
+            return currentTime;
+        }
+
+        public void DebugWrite(string addText = "{0}")
+        {
+            System.Diagnostics.Debug.WriteLine(String.Format("STOPWATCH: " + addText, this.ElapsedTime()));
+        }
+
+        static StopwatchHelper globalStopWatch = null;
+        public static void LogTime(string msg = "")
+        {
+            if (globalStopWatch == null)
+                globalStopWatch = new StopwatchHelper();
+            if (msg != "")
+                msg += " ";
+            globalStopWatch.DebugWrite(msg + "{0}");
+        }
+
+    }
+
+}
