@@ -15,6 +15,11 @@ namespace ValtaTia {
        
         private Microsoft.Office.Interop.Word.Application ap;
 
+        public RibbonBelsaviaControl()
+        {
+            InitializeComponent();
+        }
+
         private void btnFillFields_Click(object sender, RibbonControlEventArgs e)  {
             FillFormatFields();
         }
@@ -67,7 +72,7 @@ namespace ValtaTia {
                                 break;
                         }
                         Settings.Instance.WordVersion = version;
-                        Settings.Instance.Fields.SetCCMappingsForActiveDoc();
+                        Settings.Instance.Fields.SetCCMappings4ForActiveDoc();
                         PageBreaks.ReplacePageBreaks();
                         string ID = QueryTools.GetString($"SELECT ID FROM worddir WHERE dateiname LIKE {Strop.AQS(Settings.Instance.App.ActiveDocument.FullName)}");
                         if (!string.IsNullOrEmpty(ID))

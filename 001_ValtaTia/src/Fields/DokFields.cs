@@ -5,7 +5,6 @@ using System.Xml;
 using Microsoft.Office.Interop.Word;
 using System.Windows.Forms;
 using System.Reflection;
-using RalleTra.Forms ;
 using ValtaTia.Utils;
 using RalleTra.Utils;
 using RalleTra.Utils.DB;

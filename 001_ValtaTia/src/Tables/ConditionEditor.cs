@@ -7,7 +7,8 @@ using System.Linq;
 using System.Windows.Forms;
 using RalleTra;
 using RalleTra.Utils;
-using RalleTra.Functions;
+using RalleTra.Utils.DB;
+using ValtaTia.Utils;
 using Microsoft.Office.Interop.Word;
 
 namespace ValtaTia.Tables
@@ -95,6 +96,128 @@ namespace ValtaTia.Tables
 		private System.ComponentModel.IContainer components;
 
 
+		public ConditionEditor(ContentControl cc)
+		{
+			InitializeComponent();
+			ccObject = cc;
+			ccTag = WordTable.GetTag(cc.Tag);
+			lblContentControlName.Text = cc.Title;
+			loadParameters();
+			if (ccObject.Type == WdContentControlType.wdContentControlRichText)
+				cbKontext.Items.AddRange(new object[] { "Diese Tabelle ausblenden, wenn", "Eine Tabellenzeile ausblenden, wenn", "Zeilenvorlage wählen, wenn" });
+			else
+				cbKontext.Items.Add("Dieses Feld ausblenden, wenn");
+			cbKontext.SelectedIndex = 0;
+			cbOperator.SelectedIndex = (int)Condition.Operators.gleich;
+
+			// die Bedingungen stehen in der Dokumentvariablen des ContentControls, getrennt durch '#'
+			dgvConditionViewer.Columns.Add("Bedingung", "Bedingung");
+			dgvConditionViewer.SelectionChanged += dgvConditionViewer_SelectionChanged;
+			lstConditions = new List<Condition>();
+			Variable variable = conditionVariable;
+			foreach (string chiffre in (variable == null ? "" : variable.Value).Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				lstConditions.Add(new Condition(chiffre));
+				dgvConditionViewer.Rows.Add(lstConditions[lstConditions.Count - 1].ToString());
+			}
+		}
+
+		/// <summary>
+		/// Tabellen- und Feldparameter sind die Dokumentenfelder, Zeilenparameter die Felder unter dem Pfad der Tabelle.
+		/// </summary>
+		private void loadParameters()
+		{
+			DataTable dt = QueryTools.GetDataTable("SELECT feldname, beschreibung FROM " + ValtaTia.Utils.Constants.TBL_FIELDS);
+			dtTabellenParameter = dt.Clone();
+			dtZeilenParameter = dt.Clone();
+			dtFeldParameter = dt.Clone();
+			foreach (DataRow row in dt.Rows)
+			{
+				string name = row["feldname"].ToString();
+				if (!name.StartsWith("table"))
+				{
+					dtTabellenParameter.ImportRow(row);
+					dtFeldParameter.ImportRow(row);
+				}
+				else if (name.Substring(name.IndexOf(')') + 2).StartsWith(ccTagWithoutKeyword + "[]."))
+				{
+					row["feldname"] = name.Substring(name.IndexOf(')') + 2);
+					dtZeilenParameter.ImportRow(row);
+				}
+			}
+			fillParameters(dtTabellenParameter, out lstTabellenParameter, out DisplayToParameterTabelle);
+			fillParameters(dtZeilenParameter, out lstZeilenParameter, out DisplayToParameterZeile);
+			fillParameters(dtFeldParameter, out lstFeldParameter, out DisplayToParameterFelder);
+		}
+
+		private static void fillParameters(DataTable dt, out List<string> list, out Dictionary<string, string> displayToParameter)
+		{
+			displayToParameter = new Dictionary<string, string>();
+			foreach (DataRow row in dt.Rows)
+				displayToParameter[row["beschreibung"].ToString()] = row["feldname"].ToString();
+			list = displayToParameter.Keys.ToList();
+		}
+
+		private string variableName
+		{
+			get { return WordTable.GetWordChiffre(ccTag); }
+		}
+
+		private Variable conditionVariable
+		{
+			get { return Settings.Instance.App.ActiveDocument.Variables.Cast<Variable>().FirstOrDefault(v => v.Name == variableName); }
+		}
+
+		private void saveConditions()
+		{
+			Variable variable = conditionVariable;
+			if (variable != null)
+				variable.Delete();
+			List<string> chiffren = lstConditions.Select(c => c.Chiffre).Where(Condition.IsValidChiffre).ToList();
+			if (chiffren.Count > 0)
+				Settings.Instance.App.ActiveDocument.Variables.Add(variableName, string.Join("#", chiffren));
+		}
+
+		private void dgvConditionViewer_SelectionChanged(object sender, EventArgs e)
+		{
+			Condition cond = actualCondition;
+			if (cond == null)
+				return;
+			if (ccObject.Type == WdContentControlType.wdContentControlRichText)
+				cbKontext.SelectedIndex = (int)cond.Kontext;
+			cbOperator.SelectedIndex = (int)cond.Operator;
+			cbParameter.SelectedItem = cond.DisplayParameter;
+			txtValue.Text = cond.Value;
+		}
+
+		private void btnUebernehmen_Click(object sender, EventArgs e)
+		{
+			if (currentConditionRow == null)
+			{
+				MessageBox.Show("Bitte wählen Sie eine Bedingung aus oder fügen Sie eine neue ein!");
+				return;
+			}
+			if (!IsConditionValid())
+			{
+				MessageBox.Show("Die Bedingung ist ungültig: bitte wählen Sie einen Parameter und geben Sie einen Wert ohne '|' und '§' an.");
+				return;
+			}
+			int row = (int)currentConditionRow;
+			lstConditions[row] = currentCondition;
+			dgvConditionViewer.Rows[row].Cells[0].Value = lstConditions[row].ToString();
+			saveConditions();
+		}
+
+		private void btnLoeschen_Click(object sender, EventArgs e)
+		{
+			if (currentConditionRow == null)
+				return;
+			int row = (int)currentConditionRow;
+			lstConditions.RemoveAt(row);
+			dgvConditionViewer.Rows.RemoveAt(row);
+			saveConditions();
+		}
+
 		private void btnSchließen_Click(object sender, EventArgs e)
 		{
 			Close();
@@ -154,7 +277,7 @@ namespace ValtaTia.Tables
 				}
 				else if (ccObject.Type == WdContentControlType.wdContentControlText)
 				{
-					cond.Kontext = Condition.Kontexts.Feld;
+					cond.Kontext = Condition.Kontexts.FeldAusblenden;
 				}
 
 				cond.Operator = (Condition.Operators)(byte)cbOperator.SelectedIndex;

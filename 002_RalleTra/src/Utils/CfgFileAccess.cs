@@ -38,8 +38,8 @@ namespace RalleTra.Utils
             // Uses the static file name, so this reads whichever file was named last by any
             // constructor call or cfgReadString. Unlike DeleteKey, a null Section is passed on as
             // is.
-            CfgFile ci = new CfgFile(inifilename);
-            return ci.getValue(Section, Key);
+            CfgFileOld ci = new CfgFileOld(inifilename);
+            return ci.getValue(Section, Key, false);
 
         }
 
@@ -119,8 +119,8 @@ namespace RalleTra.Utils
             bool ret = false;
             try
             {
-                CfgFile ci = new CfgFile(filename, true);
-                ret = ci.setValue(sectionName, keyName, value);
+                CfgFileOld ci = new CfgFileOld(filename, true);
+                ret = ci.setValue(sectionName, keyName, value, false);
                 // Any exception, including one from Save, returns false.
                 ci.Save();
             }

@@ -121,6 +121,11 @@ namespace RalleTra.Utils {
                     indicated.Add(false);
             }
         }
+        public XMLPathWithIndices(string sPath, char sSeperator, XmlDocument XMLDoc, bool sIndicesToFirstNode)
+            : this(sPath, sSeperator, XMLDoc) {
+            if (sIndicesToFirstNode)
+                indicesToFirstNode();
+        }
         #endregion
         #region Methods
         #region public

@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Forms;
+using System.Xml;
+using RalleTra.Utils;
+using RalleTra.Utils.DB;
+using ValtaTia.Fields;
+
+namespace ValtaTia.Utils
+{
+    /// <summary>
+    /// Shared state of the add-in: Word, the open forms, the XML data of the document and the database
+    /// connection, whose settings come from the file that the main program writes for add-ins.
+    /// </summary>
+    public class Settings
+    {
+        private static Settings instance;
+        public static Settings Instance
+        {
+            get
+            {
+                if (instance == null)
+                    instance = new Settings();
+                return instance;
+            }
+        }
+
+        public Microsoft.Office.Interop.Word.Application App { get; set; }
+        public string WordVersion { get; set; }
+        public DokFields Fields { get; } = new DokFields();
+        public Form FormFeldEditor { get; set; }
+        public Form FormSelectTextbaustein { get; set; }
+        public Form FormConditionEditor { get; set; }
+        public string CurrentFilename { get; set; }
+        public XmlDocument xmlDoc { get; set; }
+        public string BelsaviaControl_TextModulesPath { get; set; }
+        public bool connectionFailed { get; set; }
+
+        /// <summary>
+        /// Verbindet einmalig mit der Datenbank aus der Add-in-Einstellungsdatei des Hauptprogramms.
+        /// </summary>
+        public bool InitDatabaseConnection()
+        {
+            if (QueryTools.Datasource != null && QueryTools.Datasource.IsConnected)
+                return true;
+
+            string file = Constants.APP_3PARTY_INFOFILE;
+            BelsaviaControl_TextModulesPath = FileStr.PfadLang(FileStr.ReplaceEnvironmentVars(CfgFileAccess.cfgReadString(file, "Textbausteine", "Pfad")));
+            try
+            {
+                FileOp.ForceDirs(BelsaviaControl_TextModulesPath);
+                QueryTools.SQL_SERVER_TYPE = CfgFileAccess.cfgReadString(file, "Datenbank", "ServerTyp", Constants.SQL_SERVER_TYPE_ACCESS);
+                DBSource datasource = new DBSource(QueryTools.ServerConnectionType());
+                datasource.ConStr = CfgFileAccess.cfgReadString(file, "Datenbank", "ConnectionString");
+                datasource.Connect();
+                QueryTools.Datasource = datasource;
+                connectionFailed = false;
+            }
+            catch (Exception ex)
+            {
+                connectionFailed = true;
+                MessageBox.Show("Keine Verbindung zur Datenbank (" + file + "):\n" + ex.Message);
+            }
+            return !connectionFailed;
+        }
+    }
+}
