@@ -24,6 +24,11 @@ namespace ValtaTia.Utils
             }
         }
 
+        private Settings()
+        {
+            BelsaviaControl_TextModulesPath = FileStr.PfadLang(FileStr.ReplaceEnvironmentVars(CfgFileAccess.cfgReadString(Constants.APP_3PARTY_INFOFILE, "Textbausteine", "Pfad")));
+        }
+
         public Microsoft.Office.Interop.Word.Application App { get; set; }
         public string WordVersion { get; set; }
         public DokFields Fields { get; } = new DokFields();
@@ -35,24 +40,24 @@ namespace ValtaTia.Utils
         public string BelsaviaControl_TextModulesPath { get; set; }
         public bool connectionFailed { get; set; }
 
+        private DBSource datasource;
+
         /// <summary>
         /// Verbindet einmalig mit der Datenbank aus der Add-in-Einstellungsdatei des Hauptprogramms.
         /// </summary>
         public bool InitDatabaseConnection()
         {
-            if (QueryTools.Datasource != null && QueryTools.Datasource.IsConnected)
+            if (datasource != null)
                 return true;
 
             string file = Constants.APP_3PARTY_INFOFILE;
-            BelsaviaControl_TextModulesPath = FileStr.PfadLang(FileStr.ReplaceEnvironmentVars(CfgFileAccess.cfgReadString(file, "Textbausteine", "Pfad")));
             try
             {
-                FileOp.ForceDirs(BelsaviaControl_TextModulesPath);
                 QueryTools.SQL_SERVER_TYPE = CfgFileAccess.cfgReadString(file, "Datenbank", "ServerTyp", Constants.SQL_SERVER_TYPE_ACCESS);
-                DBSource datasource = new DBSource(QueryTools.ServerConnectionType());
-                datasource.ConStr = CfgFileAccess.cfgReadString(file, "Datenbank", "ConnectionString");
-                datasource.Connect();
-                QueryTools.Datasource = datasource;
+                DBSource source = new DBSource(QueryTools.ServerConnectionType());
+                source.ConStr = CfgFileAccess.cfgReadString(file, "Datenbank", "ConnectionString");
+                source.Connect();
+                QueryTools.Datasource = datasource = source;
                 connectionFailed = false;
             }
             catch (Exception ex)

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds the solution and runs every test under Mono inside Xvfb; fails when anything fails.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build ValtaTia.slnx -c Debug -nologo -v q
+runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+scratch=$(mktemp -d)
+trap 'rm -rf "$scratch"' EXIT
+# the add-in runs in German and keeps its settings under the user's application data (a scratch folder here)
+export LANG=de_DE.UTF-8 XDG_CONFIG_HOME="$scratch/config" MONO_IOMAP=all
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow "$@"
