@@ -992,6 +992,7 @@ namespace RalleTra.Utils.DB
 
                 DbDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo);
                 DataTable myColumns = reader.GetSchemaTable();
+                reader.Close();
 
                 DataRow[] dr = myColumns.Select("ColumnName=" + Strop.AQS(keyColumn));
 
