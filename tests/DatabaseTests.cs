@@ -178,6 +178,8 @@ namespace Tests
 
     public class WordTableTests
     {
+        static WordTableTests() { Env.Init(); }
+
         private static XmlDocument Data()
         {
             var xml = new XmlDocument();

@@ -36,6 +36,9 @@ namespace Tests
             File.WriteAllText(ini, "[Datenbank]\nServerTyp=MSSQL\nConnectionString=" + ConnectionString + "\n[Textbausteine]\nPfad=" + ModulesDir + "\n");
         }
 
+        /// <summary>Starts the stand-in and connects the library to it (the static constructor does the work).</summary>
+        public static void Init() { }
+
         /// <summary>Runs SQL with its values as parameters @p0, @p1, ...</summary>
         public static int Exec(string sql, params object[] values)
         {
@@ -60,6 +63,7 @@ namespace Tests
             Messages.Clear();
             var pending = new Queue<Action<Form>>(dialogs);
             var seen = new HashSet<Form>();
+            Exception failure = null;
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
@@ -72,13 +76,23 @@ namespace Tests
                         form.DialogResult = Answer;
                         form.Close();
                     }
-                    else if (pending.Count > 0) pending.Dequeue()(form);
+                    else if (pending.Count > 0)
+                    {
+                        // after this tick, so that message boxes that the handler causes are answered too
+                        var handler = pending.Dequeue();
+                        form.BeginInvoke(new Action(() =>
+                        {
+                            try { handler(form); }
+                            catch (Exception ex) { failure = ex; form.Close(); }
+                        }));
+                    }
                     else form.Close();
                 }
             };
             timer.Start();
             try { job(); }
             finally { timer.Stop(); timer.Dispose(); Answer = DialogResult.Yes; }
+            if (failure != null) throw new Exception("dialog handler failed", failure);
         }
 
         public static T Find<T>(Control parent, string name) where T : Control { return (T)parent.Controls.Find(name, true).Single(); }
@@ -100,7 +114,7 @@ namespace Tests
 
         static Host()
         {
-            Env.Exec("SELECT 1");
+            Env.Init();
             App = new Word.Application();
             Ribbon = new ValtaTia.ThisAddIn().Load(App).OfType<RibbonBase>().Single();
         }

@@ -50,7 +50,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Document Open(object FileName)
         {
-            var doc = new Document(app) { FullName = Path.GetFullPath((string)FileName) };
+            var doc = new Document(app) { FullName = Document.FullPath(FileName) };
             Docx.Load(doc, doc.FullName);
             doc.Saved = true;
             docs.Add(doc);
@@ -103,11 +103,14 @@ namespace Microsoft.Office.Interop.Word
 
         public void SaveAs2(object FileName = null, object FileFormat = null)
         {
-            string name = Path.GetFullPath((string)FileName);
+            string name = FullPath(FileName);
             Docx.Save(this, name);
             FullName = name;
             Saved = true;
         }
+
+        /// <summary>Word takes '\\' and '/' alike as folder separators.</summary>
+        internal static string FullPath(object FileName) { return Path.GetFullPath(((string)FileName).Replace('\\', Path.DirectorySeparatorChar)); }
 
         internal Range Track(int start, int end, bool selection = false)
         {
@@ -288,7 +291,7 @@ namespace Microsoft.Office.Interop.Word
         {
             var doc = Live.Document;
             var source = new Document(app);
-            Docx.Load(source, FileName);
+            Docx.Load(source, Document.FullPath(FileName));
             string s = source.text.ToString();
             if (s.EndsWith("\r") && !source.tracked.Any(r => r.End == s.Length)) s = s.Substring(0, s.Length - 1);
             int pos = Live.Start;

@@ -134,15 +134,12 @@ namespace ValtaTia.Tables
 			foreach (DataRow row in dt.Rows)
 			{
 				string name = row["feldname"].ToString();
-				if (!name.StartsWith("table"))
+				if (ccTagWithoutKeyword.Length > 0 && name.StartsWith(ccTagWithoutKeyword + "[]."))
+					dtZeilenParameter.ImportRow(row);
+				else if (!name.StartsWith("table") && !name.Contains("["))
 				{
 					dtTabellenParameter.ImportRow(row);
 					dtFeldParameter.ImportRow(row);
-				}
-				else if (name.Substring(name.IndexOf(')') + 2).StartsWith(ccTagWithoutKeyword + "[]."))
-				{
-					row["feldname"] = name.Substring(name.IndexOf(')') + 2);
-					dtZeilenParameter.ImportRow(row);
 				}
 			}
 			fillParameters(dtTabellenParameter, out lstTabellenParameter, out DisplayToParameterTabelle);
