@@ -379,10 +379,13 @@ namespace SqlServerStandIn
             var parts = new List<string>();
             var current = new StringBuilder();
             bool quoted = false;
-            foreach (char c in sql)
+            for (int i = 0; i < sql.Length; i++)
             {
+                char c = sql[i];
                 if (c == '\'') quoted = !quoted;
-                if (c == ';' && !quoted) { parts.Add(current.ToString()); current.Clear(); }
+                if (!quoted && c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
+                    while (i + 1 < sql.Length && sql[i + 1] != '\n') i++; // a line comment
+                else if (c == ';' && !quoted) { parts.Add(current.ToString()); current.Clear(); }
                 else current.Append(c);
             }
             parts.Add(current.ToString());

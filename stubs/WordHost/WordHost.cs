@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -29,6 +30,13 @@ namespace WordHost
                 Console.Error.WriteLine("usage: WordHost.exe ADDIN.dll [DOCUMENT.docx]");
                 return 2;
             }
+            // as Word does, the add-in's own folder is where its assemblies are found
+            string addInDir = Path.GetDirectoryName(Path.GetFullPath(args[0]));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string file = Path.Combine(addInDir, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             var app = new Word.Application();
             var type = Assembly.LoadFrom(args[0]).GetTypes().First(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
             var addIn = (AddInBase)Activator.CreateInstance(type);
@@ -50,8 +58,8 @@ namespace WordHost
                 ribbon.Controls.Add(new Label { Text = tab.Label, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
                 foreach (var group in tab.Groups)
                 {
-                    var box = new GroupBox { Text = group.Label, AutoSize = true, Height = 100 };
-                    var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true };
+                    var box = new GroupBox { Text = group.Label, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+                    var buttons = new FlowLayoutPanel { Location = new Point(3, 16), AutoSize = true, WrapContents = false };
                     foreach (var button in group.Items.OfType<RibbonButton>())
                     {
                         var b = new Button { Text = button.Label, Image = button.ShowImage ? button.Image : null, TextImageRelation = TextImageRelation.ImageAboveText, AutoSize = true, Height = 70 };
