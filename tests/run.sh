@@ -8,4 +8,9 @@ scratch=$(mktemp -d)
 trap 'rm -rf "$scratch"' EXIT
 # the add-in runs in German and keeps its settings under the user's application data (a scratch folder here)
 export LANG=de_DE.UTF-8 XDG_CONFIG_HOME="$scratch/config" MONO_IOMAP=all
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow "$@"
+status=0
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow "$@" | tee "$scratch/out.txt" || status=$?
+# the closing line in the plain form: N passed, N failed
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$scratch/out.txt" |
+  while read -r total errors failed skipped; do echo "$((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; done
+exit $status
