@@ -41,10 +41,10 @@ namespace Tests
         private static Word.Document FieldDocument(string name)
         {
             var doc = Host.NewDocument("Projekt: ");
-            Host.AddControl(doc, Word.WdContentControlType.wdContentControlText, doc.Text.Length - 1, "projekt.name", "Projektname");
-            Host.App.Selection.SetRange(doc.Text.Length - 1, doc.Text.Length - 1);
+            Host.AddControl(doc, Word.WdContentControlType.wdContentControlText, doc.Content.Text.Length - 1, "projekt.name", "Projektname");
+            Host.App.Selection.SetRange(doc.Content.Text.Length - 1, doc.Content.Text.Length - 1);
             Host.App.Selection.TypeText("\r$$$Seite 1\r$$$Seite 2\r$$$Seite 3\r");
-            var container = doc.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, doc.Range(doc.Text.Length - 1, doc.Text.Length - 1));
+            var container = doc.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, doc.Range(doc.Content.Text.Length - 1, doc.Content.Text.Length - 1));
             container.Tag = "table(1).positionen[].posten";
             doc.Tables.Add(container.Range, 3, 2);
             int start = container.Range.Start;
@@ -65,9 +65,9 @@ namespace Tests
             Assert.Equal("Neubau Halle 3", Host.Control(doc, "projekt.name").Range.Text);
             var cells = doc.ContentControls.Cast<Word.ContentControl>().Where(c => c.Type == Word.WdContentControlType.wdContentControlText).Skip(1).Select(c => c.Range.Text);
             Assert.Equal(new[] { "Beton", "12", "Kies", "3" }, cells);
-            Assert.DoesNotContain("$$$", doc.Text);
-            Assert.Equal(2, doc.Text.Count(c => c == '\f'));
-            Assert.StartsWith("Projekt: Neubau Halle 3\rSeite 1\r\fSeite 2\r\fSeite 3\r", doc.Text);
+            Assert.DoesNotContain("$$$", doc.Content.Text);
+            Assert.Equal(2, doc.Content.Text.Count(c => c == '\f'));
+            Assert.StartsWith("Projekt: Neubau Halle 3\rSeite 1\r\fSeite 2\r\fSeite 3\r", doc.Content.Text);
             Assert.Equal(2, QueryTools.GetInt("SELECT StartValtaTia FROM worddir WHERE ID = 'j1'"));
             Assert.Equal("100", WordTable.GetWordChiffre("document"));
             Assert.True(WordTable.GetTag(Host.Control(doc, "projekt.name").Tag) == "projekt.name" && Host.Control(doc, "projekt.name").Tag != "projekt.name");
@@ -77,11 +77,11 @@ namespace Tests
         public void J1_FillFields_WithoutDataRow_TellsTheUserAndChangesNothing()
         {
             var doc = FieldDocument("J1ohne");
-            string before = doc.Text;
+            string before = doc.Content.Text;
             Ui.Run(() => Host.Click("btnFillFields"));
             Assert.Single(Ui.Messages);
             Assert.StartsWith("Dieses Dokument wurde nicht in BELSAVIA CONTROL erzeugt", Ui.Messages[0]);
-            Assert.Equal(before, doc.Text);
+            Assert.Equal(before, doc.Content.Text);
             Assert.Equal("projekt.name", Host.Control(doc, "projekt.name").Tag);
         }
 
@@ -130,7 +130,7 @@ namespace Tests
                 var field = doc.ContentControls[1];
                 Assert.Equal(WordTable.GetWordChiffre("projekt.name"), field.Tag);
                 Assert.Equal("Projektname", field.Title);
-                Assert.Equal("Anfang Projektname\r", doc.Text);
+                Assert.Equal("Anfang Projektname\r", doc.Content.Text);
 
                 Ui.SelectRow(fields, "feldname", "table(1).positionen[].posten#2");
                 Ui.Run(() => Ui.Click(form, "btnFeldEinfuegen"));
@@ -141,7 +141,7 @@ namespace Tests
                 Ui.SelectRow(modules, "Kurzname", "Gruss");
                 Ui.Run(() => Ui.Click(form, "btnTextbausteinEinfuegen"));
                 Assert.Empty(Ui.Messages);
-                Assert.EndsWith("\a\a\r\a\a\rMit freundlichen Grüßen\r", doc.Text);
+                Assert.EndsWith("\a\a\r\a\a\rMit freundlichen Grüßen\r", doc.Content.Text);
             }
             finally { form.Close(); }
         }
@@ -245,7 +245,7 @@ namespace Tests
                 Ui.Click(form, "btnOK");
             });
             Assert.Equal("Modulename: Gruss", Ui.Messages.Single());
-            Assert.Equal("Text Mit freundlichen Grüßen\r", doc.Text);
+            Assert.Equal("Text Mit freundlichen Grüßen\r", doc.Content.Text);
 
             Ui.Run(() => Host.Click("btnTextbausteinNeu"));
             var module = Host.App.ActiveDocument;
@@ -254,7 +254,7 @@ namespace Tests
                 Ui.SelectRow(Ui.Find<DataGridView>(form, "gridTextbausteine"), "Kurzname", "Gruss");
                 Ui.Click(form, "btnOK");
             });
-            Assert.Equal("Mit freundlichen Grüßen\r", module.Text);
+            Assert.Equal("Mit freundlichen Grüßen\r", module.Content.Text);
             Assert.Equal(Path.GetFullPath(Path.Combine(Env.ModulesDir, "Gruss.docx")), module.FullName);
             Assert.True(TextModules.IsTextModuleDocument(module));
         }
@@ -292,7 +292,7 @@ namespace Tests
             Assert.Equal(1, QueryTools.GetInt("SELECT COUNT(*) FROM textbausteine WHERE kurz = 'Anrede'"));
             Assert.Equal("WORD", QueryTools.GetString("SELECT destapp FROM textbausteine WHERE dateiname = 'Anrede.docx'"));
             var reopened = Host.App.Documents.Open(Path.Combine(Env.ModulesDir, "Anrede.docx"));
-            Assert.Equal("Sehr geehrte Damen und Herren und Kinder\r", reopened.Text);
+            Assert.Equal("Sehr geehrte Damen und Herren und Kinder\r", reopened.Content.Text);
 
             Host.App.Selection.TypeText("Neu ");
             Ui.Run(() => Host.Click("btnTextbausteinSpeichern"), form => { Ui.Click(form, "btnOK"); Ui.Click(form, "btnCancel"); });

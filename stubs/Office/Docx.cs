@@ -89,7 +89,6 @@ namespace Microsoft.Office.Interop.Word
                     content.Append(inner.ChildElements.Select(e => e.CloneNode(true)));
                     p.Append(new W.SdtRun(Props(n.Control), content));
                     children = children.Where(c => c != n).ToList();
-                    if (n.End == i) continue;
                     i = n.End;
                     continue;
                 }

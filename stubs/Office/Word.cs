@@ -91,7 +91,6 @@ namespace Microsoft.Office.Interop.Word
         public Characters Characters { get { return new Characters(text.Length); } }
         public IEnumerable StoryRanges { get { return new[] { Content }; } }
         public Range Content { get { return new Range(this, 0, text.Length); } }
-        public string Text { get { return text.ToString(); } }
 
         public Range Range(object Start = null, object End = null)
         {
@@ -201,20 +200,21 @@ namespace Microsoft.Office.Interop.Word
 
         public Range NextStoryRange { get { return null; } }
 
+        /// <summary>The paragraphs that the range touches, each up to and with its '\r'.</summary>
         public IEnumerable<Paragraph> Paragraphs
         {
             get
             {
+                string t = Document.text.ToString();
                 var list = new List<Paragraph>();
-                int p = Start;
-                while (p < End || (p == Start && list.Count == 0 && p < Document.text.Length))
+                int p = Start == 0 ? 0 : t.LastIndexOf('\r', Start - 1) + 1;
+                do
                 {
-                    int e = Document.text.ToString().IndexOf('\r', p);
-                    e = e < 0 ? Document.text.Length : e + 1;
+                    int e = t.IndexOf('\r', p) + 1;
+                    if (e == 0) e = t.Length;
                     list.Add(new Paragraph(new Range(Document, p, e)));
                     p = e;
-                    if (p >= Document.text.Length) break;
-                }
+                } while (p < End && p < t.Length);
                 return list;
             }
         }

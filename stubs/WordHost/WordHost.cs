@@ -88,7 +88,7 @@ namespace WordHost
         private void TakeText()
         {
             if (refreshing || app.ActiveDocument == null) return;
-            string old = app.ActiveDocument.Text, now = FromDisplay(text.Text);
+            string old = app.ActiveDocument.Content.Text, now = FromDisplay(text.Text);
             if (!now.EndsWith("\r")) now += "\r";
             int p = 0;
             while (p < old.Length && p < now.Length && old[p] == now[p]) p++;
@@ -121,7 +121,7 @@ namespace WordHost
             if (doc == null) return;
             refreshing = true;
             Text = "Word (Stand-in) - " + doc.FullName;
-            text.Text = Display(doc.Text);
+            text.Text = Display(doc.Content.Text);
             text.Select(app.Selection.Start, app.Selection.End - app.Selection.Start);
             controls.Items.Clear();
             foreach (Word.ContentControl cc in doc.ContentControls)
