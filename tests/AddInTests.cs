@@ -123,6 +123,7 @@ namespace Tests
                 var fields = Ui.Find<DataGridView>(form, "gridFelder");
                 var modules = Ui.Find<DataGridView>(form, "gridTextbausteineFeldEditor");
                 Assert.Equal(3, fields.Rows.Count);
+                Assert.False(fields.Columns["ID"].Visible);
                 Assert.Contains(modules.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells["Kurzname"].Value == "Gruss");
 
                 Ui.SelectRow(fields, "feldname", "projekt.name");
@@ -131,12 +132,14 @@ namespace Tests
                 Assert.Equal(WordTable.GetWordChiffre("projekt.name"), field.Tag);
                 Assert.Equal("Projektname", field.Title);
                 Assert.Equal("Anfang Projektname\r", doc.Content.Text);
+                Assert.Equal("Projektname", field.Range.Text);
 
                 Ui.SelectRow(fields, "feldname", "table(1).positionen[].posten#2");
                 Ui.Run(() => Ui.Click(form, "btnFeldEinfuegen"));
                 var container = doc.ContentControls.Cast<Word.ContentControl>().Single(c => c.Type == Word.WdContentControlType.wdContentControlRichText);
                 Assert.Equal("table(1).positionen[].posten", WordTable.GetTag(container.Tag));
                 Assert.Equal("\a\a\r\a\a\r", container.Range.Text);
+                Assert.Equal("Projektname", field.Range.Text);
 
                 Ui.SelectRow(modules, "Kurzname", "Gruss");
                 Ui.Run(() => Ui.Click(form, "btnTextbausteinEinfuegen"));

@@ -7,7 +7,7 @@ runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.
 scratch=$(mktemp -d)
 trap 'rm -rf "$scratch"' EXIT
 # the add-in runs in German and keeps its settings under the user's application data (a scratch folder here)
-export LANG=de_DE.UTF-8 XDG_CONFIG_HOME="$scratch/config" MONO_IOMAP=all
+export LANG=de_DE.UTF-8 XDG_CONFIG_HOME="$scratch/config" TMPDIR="$scratch" MONO_IOMAP=all
 status=0
 xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.dll -parallel none -noshadow "$@" | tee "$scratch/out.txt" || status=$?
 # the closing line in the plain form: N passed, N failed

@@ -23,14 +23,6 @@ namespace ValtaTia
         public FeldEditor()
         {
             InitializeComponent();
-            gridFelder.DataSource = QueryTools.GetDataTable("SELECT ID, feldname, beschreibung FROM " + Constants.TBL_FIELDS + " ORDER BY beschreibung");
-            fillDataTableForTextModulesGrid(createDataTableForTextModulesGrid());
-            foreach (DataGridView grid in new[] { gridFelder, gridTextbausteine })
-            {
-                DataGridViewHelper.SetGridAttributesForRowSelection(grid);
-                DataGridViewHelper.LoadDataGridLayout(grid.Name, grid);
-            }
-            DataGridViewHelper.SetColumnsInvisible(gridFelder, new[] { "id" });
         }
 
         public void SetColumnWidth()
@@ -80,6 +72,14 @@ namespace ValtaTia
         private void FeldEditor_Load(object sender, EventArgs e)
         {
             WindowConfiguration.Load(this, "FeldEditor");
+            gridFelder.DataSource = QueryTools.GetDataTable("SELECT ID, feldname, beschreibung FROM " + Constants.TBL_FIELDS + " ORDER BY beschreibung");
+            fillDataTableForTextModulesGrid(createDataTableForTextModulesGrid());
+            foreach (DataGridView grid in new[] { gridFelder, gridTextbausteine })
+            {
+                DataGridViewHelper.SetGridAttributesForRowSelection(grid);
+                DataGridViewHelper.LoadDataGridLayout(grid.Name, grid);
+            }
+            DataGridViewHelper.SetColumnsInvisible(gridFelder, new[] { "id" });
         }
 
         private void FeldEditor_FormClosed(object sender, FormClosedEventArgs e)

@@ -118,15 +118,22 @@ namespace Microsoft.Office.Interop.Word
             return r;
         }
 
-        /// <summary>Inserts text; target (and what encloses it) grows, other ranges after pos move on.</summary>
+        /// <summary>
+        /// Inserts text. The target grows, and so does what holds the position inside it (a table from its first cell
+        /// on) and what encloses those; an empty control only touching pos at its edge stays outside. Ranges after
+        /// pos move on.
+        /// </summary>
         internal void Insert(int pos, string s, Range target = null)
         {
             if (s.Length == 0) return;
             text.Insert(pos, s);
+            var grow = tracked.Where(r => !r.IsSelection && (r == target || (r.Start < pos && pos < r.End)
+                || (tables.Any(t => t.Range == r) && r.Start <= pos && pos < r.End))).ToList();
+            if (target != null && !grow.Contains(target)) grow.Add(target);
+            grow.AddRange(tracked.Where(r => !r.IsSelection && !grow.Contains(r) && grow.Any(g => g.Start < g.End && r.Start <= g.Start && g.End <= r.End)).ToList());
             foreach (var r in tracked)
             {
-                bool grow = target != null && !r.IsSelection && r.Start <= target.Start && r.End >= target.End;
-                if (grow) { r.End += s.Length; continue; }
+                if (grow.Contains(r)) { r.End += s.Length; continue; }
                 bool after = r.Start >= pos;
                 if (after) r.Start += s.Length;
                 if (after || r.End > pos) r.End += s.Length;

@@ -21,6 +21,7 @@ namespace WordHost
         private readonly TextBox text = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 10), HideSelection = false };
         private readonly ListBox controls = new ListBox { Dock = DockStyle.Right, Width = 360 };
         private bool refreshing;
+        private string shown;
 
         [STAThread]
         public static int Main(string[] args)
@@ -77,25 +78,34 @@ namespace WordHost
             Controls.Add(text);
             Controls.Add(controls);
             Controls.Add(ribbon);
-            Activated += (s, e) => ShowDocument();
+            // the add-in's own windows change the document too: show it again when it changed
+            var timer = new Timer { Interval = 500 };
+            timer.Tick += (s, e) => { if (Snapshot() != shown) ShowDocument(); };
+            timer.Start();
             ShowDocument();
         }
 
         private static string Display(string s) { return s.Replace('\r', '\n').Replace('\a', '¤').Replace('\f', '↡'); }
         private static string FromDisplay(string s) { return s.Replace("\r\n", "\n").Replace('\n', '\r').Replace('¤', '\a').Replace('↡', '\f'); }
 
+        private string Snapshot()
+        {
+            var doc = app.ActiveDocument;
+            return doc == null ? "" : doc.FullName + doc.Content.Text + string.Join("|", doc.ContentControls.Cast<Word.ContentControl>().Select(c => c.Tag + c.Title + c.Range.Start));
+        }
+
         /// <summary>Typing in the text box edits Word's document: the changed span replaces the old one.</summary>
         private void TakeText()
         {
             if (refreshing || app.ActiveDocument == null) return;
-            string old = app.ActiveDocument.Content.Text, now = FromDisplay(text.Text);
-            if (!now.EndsWith("\r")) now += "\r";
+            string old = app.ActiveDocument.Content.Text, now = FromDisplay(text.Text) + "\r";
             int p = 0;
             while (p < old.Length && p < now.Length && old[p] == now[p]) p++;
             int s = 0;
             while (s < old.Length - p && s < now.Length - p && old[old.Length - 1 - s] == now[now.Length - 1 - s]) s++;
             app.Selection.SetRange(p, old.Length - s);
             app.Selection.TypeText(now.Substring(p, now.Length - s - p));
+            shown = Snapshot();
         }
 
         private void TakeSelection()
@@ -121,11 +131,12 @@ namespace WordHost
             if (doc == null) return;
             refreshing = true;
             Text = "Word (Stand-in) - " + doc.FullName;
-            text.Text = Display(doc.Content.Text);
+            text.Text = Display(doc.Content.Text.Remove(doc.Content.Text.Length - 1)); // Word's last paragraph mark is not shown
             text.Select(app.Selection.Start, app.Selection.End - app.Selection.Start);
             controls.Items.Clear();
             foreach (Word.ContentControl cc in doc.ContentControls)
                 controls.Items.Add((cc.Type == Word.WdContentControlType.wdContentControlText ? "Text" : "RichText") + " | " + cc.Tag + " | " + cc.Title + " | " + Display(cc.Range.Text));
+            shown = Snapshot();
             refreshing = false;
         }
     }
