@@ -5,7 +5,7 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 export MONO_IOMAP=all LANG=${LANG:-de_DE.UTF-8}
-dotnet build "$root/ValtaTia.slnx" -nologo -v q > /dev/null
+dotnet build "$root/ValtaTia.slnx" -nologo -v q
 data="$HOME/BELSAVIA"
 mkdir -p "$data/Textbausteine"
 if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2> /dev/null; then

@@ -52,11 +52,10 @@ namespace Tests
         }
     }
 
-    /// <summary>Answers the modal windows that a job opens: message boxes are noted and confirmed, other dialogs go to the given handlers in turn.</summary>
+    /// <summary>Answers the modal windows that a job opens: message boxes are noted and answered Yes, other dialogs go to the given handlers in turn.</summary>
     public static class Ui
     {
         public static readonly List<string> Messages = new List<string>();
-        public static DialogResult Answer = DialogResult.Yes;
 
         public static void Run(Action job, params Action<Form>[] dialogs)
         {
@@ -73,7 +72,7 @@ namespace Tests
                     if (text != null)
                     {
                         Messages.Add((string)text.GetValue(form));
-                        form.DialogResult = Answer;
+                        form.DialogResult = DialogResult.Yes;
                         form.Close();
                     }
                     else if (pending.Count > 0)
@@ -91,7 +90,7 @@ namespace Tests
             };
             timer.Start();
             try { job(); }
-            finally { timer.Stop(); timer.Dispose(); Answer = DialogResult.Yes; }
+            finally { timer.Stop(); timer.Dispose(); }
             if (failure != null) throw new Exception("dialog handler failed", failure);
         }
 

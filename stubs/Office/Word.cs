@@ -387,12 +387,6 @@ namespace Microsoft.Office.Interop.Word
             }
         }
 
-        public void Delete(bool DeleteContents = false)
-        {
-            if (DeleteContents) doc.Delete(Range.Start, Range.End);
-            doc.controls.Remove(this);
-        }
-
         internal void Show(string value)
         {
             doc.Replace(Range, value);
@@ -405,10 +399,6 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly ContentControl control;
         internal XMLMapping(ContentControl control) { this.control = control; }
-        public bool IsMapped { get; private set; }
-        public string XPath { get; private set; }
-        public CustomXMLPart CustomXMLPart { get; private set; }
-
         public bool SetMapping(string XPath, string PrefixMapping = "", CustomXMLPart Source = null)
         {
             XPathExpression.Compile(XPath); // an XPath that is not valid throws, as in Word
@@ -417,7 +407,6 @@ namespace Microsoft.Office.Interop.Word
             {
                 var node = part.Xml.SelectSingleNode(XPath);
                 if (node == null) continue;
-                this.XPath = XPath; CustomXMLPart = part; IsMapped = true;
                 control.Show(node.InnerText);
                 return true;
             }
@@ -429,7 +418,6 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Document doc;
         internal Tables(Document doc) { this.doc = doc; }
-        public int Count { get { return doc.tables.Count; } }
         public IEnumerator GetEnumerator() { return doc.tables.OrderBy(t => t.Range.Start).ToList().GetEnumerator(); }
 
         /// <summary>Puts an empty table in place of the range: each cell ends with '\a', each row with '\r'.</summary>
@@ -454,7 +442,6 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly List<Variable> list = new List<Variable>();
         public int Count { get { return list.Count; } }
-        public Variable this[object Index] { get { return Index is int ? list[(int)Index - 1] : list.First(v => v.Name == (string)Index); } }
         public Variable Add(string Name, object Value = null)
         {
             var v = new Variable(list) { Name = Name, Value = Value as string };
