@@ -148,6 +148,7 @@ namespace Microsoft.Office.Interop.Word
             int len = end - start;
             controls.RemoveAll(c => start <= c.Range.Start && c.Range.End <= end && len > c.Range.End - c.Range.Start);
             tables.RemoveAll(t => start <= t.Range.Start && t.Range.End <= end);
+            tracked.RemoveAll(r => !r.IsSelection && !controls.Any(c => c.Range == r) && !tables.Any(t => t.Range == r));
             text.Remove(start, len);
             Func<int, int> map = p => p <= start ? p : (p >= end ? p - len : start);
             foreach (var r in tracked) { r.Start = map(r.Start); r.End = map(r.End); }
