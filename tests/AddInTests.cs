@@ -167,6 +167,9 @@ namespace Tests
                 grid.CurrentCell = grid.Rows[1].Cells[0];
                 Ui.Find<ComboBox>(form, "cbParameter").SelectedIndex = -1;
                 Ui.Click(form, "btnSave");
+                Ui.Find<ComboBox>(form, "cbParameter").SelectedItem = "Projektname";
+                Ui.Find<TextBox>(form, "txtValue").Text = "Altbau";
+                Ui.Click(form, "btnSave");
                 form.Close();
             });
             Assert.StartsWith("Die Bedingung ist ungültig", Ui.Messages.Single());
@@ -177,7 +180,8 @@ namespace Tests
             {
                 var vars = pkg.MainDocumentPart.DocumentSettingsPart.Settings.GetFirstChild<W.DocumentVariables>();
                 var table = new WordTable("projekt.name", new W.Table(), vars);
-                var cond = table.Conditions.Single();
+                Assert.Equal(2, table.Conditions.Count);
+                var cond = table.Conditions[0];
                 Assert.Equal(Condition.Kontexts.FeldAusblenden, cond.Kontext);
                 Assert.Equal("projekt.name", cond.Parameter);
                 Assert.Equal("Neubau", cond.Value);
@@ -189,13 +193,16 @@ namespace Tests
             {
                 var grid = Ui.Find<DataGridView>(form, "dgvConditionViewer");
                 listed = grid.Rows.Count;
+                Assert.Equal(DataGridViewAutoSizeColumnMode.Fill, grid.Columns[0].AutoSizeMode);
                 grid.CurrentCell = grid.Rows[0].Cells[0];
                 Assert.Equal("Neubau", Ui.Find<TextBox>(form, "txtValue").Text);
                 Ui.Click(form, "btnDelete");
+                Assert.Contains("'Altbau'", (string)grid.Rows.Cast<DataGridViewRow>().Single().Cells[0].Value);
+                Assert.Equal("Altbau", Ui.Find<TextBox>(form, "txtValue").Text);
                 form.Close();
             });
-            Assert.Equal(1, listed);
-            Assert.Equal(0, doc.Variables.Count);
+            Assert.Equal(2, listed);
+            Assert.EndsWith("|Altbau", doc.Variables.Cast<Word.Variable>().Single().Value);
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace ValtaTia.Tables
 
 			// die Bedingungen stehen in der Dokumentvariablen des ContentControls, getrennt durch '#'
 			dgvConditionViewer.Columns.Add("Bedingung", "Bedingung");
+			dgvConditionViewer.Columns[0].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 			dgvConditionViewer.SelectionChanged += dgvConditionViewer_SelectionChanged;
 			lstConditions = new List<Condition>();
 			Variable variable = conditionVariable;
@@ -177,6 +178,9 @@ namespace ValtaTia.Tables
 
 		private void dgvConditionViewer_SelectionChanged(object sender, EventArgs e)
 		{
+			// beim Löschen wechselt die Auswahl, bevor die Zeile aus dem Grid entfernt ist
+			if (dgvConditionViewer.Rows.Count != lstConditions.Count)
+				return;
 			Condition cond = actualCondition;
 			if (cond == null)
 				return;
@@ -212,6 +216,7 @@ namespace ValtaTia.Tables
 			int row = (int)currentConditionRow;
 			lstConditions.RemoveAt(row);
 			dgvConditionViewer.Rows.RemoveAt(row);
+			dgvConditionViewer_SelectionChanged(sender, e);
 			saveConditions();
 		}
 
