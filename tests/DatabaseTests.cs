@@ -218,6 +218,13 @@ namespace Tests
             Assert.Equal(2, used.Distinct().Count());
             Assert.Equal(2, xml.SelectNodes("/document/positionen/posten").Count);
             Assert.Null(xml.SelectSingleNode("/document/positionen/posten[name='B']"));
+
+            // a table path without index chiffre: each row still chooses its own prototype
+            table = new Table(new TableRow(), Row("positionen.posten[].name"), Row("positionen.posten[].art"));
+            wt = new WordTable("positionen.posten", table, new List<Condition> { Cond(Condition.Kontexts.FeldAusblenden, 1, "positionen.posten[].art", Condition.Operators.gleich, "Y") });
+            Assert.Equal(3, wt.AlterTableRow(Data(), "", used));
+            tags = table.Elements<TableRow>().Skip(1).Select(r => r.Descendants<Tag>().Single().Val.Value).ToList();
+            Assert.Equal(new List<string> { "positionen.posten[1].name", "positionen.posten[2].art", "positionen.posten[3].art" }, tags);
         }
 
         [Fact]

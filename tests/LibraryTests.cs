@@ -33,6 +33,10 @@ namespace Tests
             Assert.Equal("480", CfgFileAccess.cfgReadString(f, "Fenster", "Hoehe"));
             Assert.Equal("1", CfgFileAccess.cfgReadString(f, "Fenster", "Tiefe", "1"));
             Assert.Equal("x", CfgFileAccess.cfgReadString(f + ".fehlt", "Fenster", "Breite", "x"));
+            string ini = NewFile("[Datenbank]\nServerTyp=ACCESS\nPort=1433\n");
+            Assert.True(CfgFileAccess.cfgWriteString(ini, "Datenbank", "Server", "srv01"));
+            Assert.Equal("ACCESS", CfgFileAccess.cfgReadString(ini, "Datenbank", "ServerTyp", "?"));
+            Assert.Equal("srv01", CfgFileAccess.cfgReadString(ini, "Datenbank", "Server", "?"));
         }
 
         [Fact]
@@ -59,11 +63,14 @@ namespace Tests
         [Fact]
         public void CfgFileOld_ExportsToXml_AndRefusesMissingFile()
         {
-            string f = NewFile("[Allgemein]\nName=Wert\nLeer=\n");
-            XmlDocument xml = new CfgFileOld(f).exportToXml();
+            string f = NewFile("[Allgemein]\nName=Wert\nLeer=\nSpannung=230\n");
+            var cfg = new CfgFileOld(f);
+            cfg.commentValue("Allgemein", "Spannung", false);
+            XmlDocument xml = cfg.exportToXml();
             Assert.Equal("test", xml.DocumentElement.Name);
             Assert.Equal("Wert", xml.SelectSingleNode("/test/Allgemein/Name").InnerText);
             Assert.Null(xml.SelectSingleNode("/test/Allgemein/Leer"));
+            Assert.Equal(1, xml.SelectSingleNode("/test/Allgemein").ChildNodes.Count);
             Assert.Throws<IOException>(() => new CfgFileOld(f + ".fehlt"));
         }
     }
@@ -187,6 +194,7 @@ namespace Tests
             Assert.NotEqual(Strop.GetUniqueID(), Strop.GetUniqueID());
             Assert.Equal("1,-5", Strop.RemoveLetters("a1,-5b"));
             Assert.Equal("ab...", Strop.Ellipsis("abcdefgh", 5));
+            Assert.Equal("Hallo", Strop.Ellipsis("Hallo", 5));
             Assert.Equal("a b", Strop.MultiLineToSingleLine("a\nb", -1));
             Assert.Equal("a, b", Strop.CommaSeparated(new List<string> { "a", "b" }, ", "));
         }

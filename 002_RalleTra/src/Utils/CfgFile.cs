@@ -32,9 +32,10 @@ namespace RalleTra.Utils
             // entry "a", value "1" and comment "note".
             regCommentStr = @"(\s*[" + CommentCharacters + @"](?<comment>.*))?";
 
-            // The value may not contain '=', '#' or ';', and must not be empty. Such lines fail
-            // this pattern and are skipped by exportToXml, although getValue still reads them.
-            regEntry = new Regex(@"^[ \t]*(?<entry>([^=])+)=(?<value>([^=" + CommentCharacters + "])+)" + regCommentStr + "$");
+            // The key may not start with '#' or ';', so comment lines fail this pattern. The value
+            // may not contain '=', '#' or ';', and must not be empty. Such lines fail this pattern
+            // and are skipped by exportToXml, although getValue still reads them.
+            regEntry = new Regex(@"^[ \t]*(?<entry>([^=\s" + CommentCharacters + "])([^=])*)=(?<value>([^=" + CommentCharacters + "])+)" + regCommentStr + "$");
 
             // A header is "[name]" with an optional trailing comment. The name cannot contain ']'.
             regCaption = new Regex(@"^[ \t]*(\[(?<caption>([^\]])+)\]){1}" + regCommentStr + "$");
@@ -310,7 +311,7 @@ namespace RalleTra.Utils
                     }
                 }
 
-                if (line.StartsWith(Entry))
+                if (j == i)
                 {
                     lines[j] = Entry + "=" + Value;
                     return true;

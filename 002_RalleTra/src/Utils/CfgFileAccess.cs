@@ -20,12 +20,13 @@ namespace RalleTra.Utils
         #region Методы и функции
 
         /// <summary>
-        /// Заглушка: запись в файл настроек не выполняется
+        /// Записывает значение ключа в файл настроек (через kernel32); null вместо значения удаляет ключ, null вместо ключа - секцию
         /// </summary>
         /// <param name="Key">Имя записываемого ключа</param>
         /// <param name="Value">Его значение</param>
         public static void Write(string Key, string Value, string Section = null)
         {
+            WritePrivateProfileString(Section ?? EXE, Key, Value, inifilename);
         }
 
         /// <summary>

@@ -606,7 +606,7 @@ namespace RalleTra.Utils
         {
             if (String.IsNullOrEmpty(str))
                 return null;
-            if ((str.Length <= len - ELLIPSIS.Length) || (str.Length < ELLIPSIS.Length))
+            if ((str.Length <= len) || (str.Length < ELLIPSIS.Length))
                 return str;
             return str.Substring(0, len - ELLIPSIS.Length) + ELLIPSIS;
         }

@@ -440,7 +440,12 @@ namespace RalleTra.Utils
                         foreach (var pCon in PrototypeConditions)
                         {
                             aktuell = new XMLPathWithIndices(pCon.Parameter, '.', sXMLDoc, false);
-                            aktuell.SetIndices(pathInTemplate.CurrentIndicesChiffre + "|" + kopierzaehler.ToString());
+                            sXMLPathIndices = kopierzaehler.ToString();
+                            if (!string.IsNullOrWhiteSpace(pathInTemplate.CurrentIndicesChiffre))
+                            {
+                                sXMLPathIndices = pathInTemplate.CurrentIndicesChiffre + "|" + sXMLPathIndices;
+                            }
+                            aktuell.SetIndices(sXMLPathIndices);
                             if (pCon.ValueHitsCondition(sXMLDoc.SelectSingleNode(aktuell.CurrentXPath).InnerText))
                             {
                                 prototypeNumber = pCon.PrototypNummer;
