@@ -58,6 +58,12 @@ namespace Tests
             Assert.Equal("dflt", CfgFileOldAccess.cfgReadString(f, "Pfade", "Fehlt", "dflt"));
             Assert.True(CfgFileOldAccess.cfgWriteString(f, "Pfade", "Temp", "T"));
             Assert.Equal("T", CfgFileOldAccess.cfgReadString(f, "pfade", "temp"));
+            f = NewFile("[Datenbank]\n#ServerTyp=mssql\nPort=1433\n"); // only the same key is uncommented
+            cfg = new CfgFileOld(f, true);
+            cfg.setValue("Datenbank", "Server", "mssql", false);
+            cfg.Save();
+            Assert.Equal(new[] { "[Datenbank]", "server=mssql", "#ServerTyp=mssql", "Port=1433" }, File.ReadAllLines(f));
+            Assert.Equal("mssql", new CfgFileOld(f).getValue("Datenbank", "Server", false));
         }
 
         [Fact]

@@ -289,7 +289,7 @@ namespace RalleTra.Utils
                     {
                         string comment = line.Substring(1).Trim();
 
-                        if (comment.StartsWith(Entry))
+                        if (comment.Split('=')[0].Trim() == Entry)
                         {
                             int n = comment.IndexOf("=");
 
