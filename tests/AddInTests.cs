@@ -60,8 +60,11 @@ namespace Tests
             var doc = FieldDocument("J1");
             Env.Exec("INSERT INTO worddir (ID, dateiname) VALUES (@p0, @p1)", "j1", doc.FullName);
             Env.Exec("INSERT INTO wordxmldata (ID, fieldsid, xmldata) VALUES (@p0, @p1, @p2)", "x1", "j1", Xml);
+            doc.CustomXMLParts.Add(Xml.Replace("Neubau", "Alt"));
+            doc.CustomXMLParts.Add(Xml.Replace("Neubau", "Alt"));
             Ui.Run(() => Host.Click("btnFillFields"));
             Assert.Empty(Ui.Messages);
+            Assert.Equal(Xml, doc.CustomXMLParts.Cast<Microsoft.Office.Core.CustomXMLPart>().Single().XML); // earlier parts are gone
             Assert.Equal("Neubau Halle 3", Host.Control(doc, "projekt.name").Range.Text);
             var cells = doc.ContentControls.Cast<Word.ContentControl>().Where(c => c.Type == Word.WdContentControlType.wdContentControlText).Skip(1).Select(c => c.Range.Text);
             Assert.Equal(new[] { "Beton", "12", "Kies", "3" }, cells);
@@ -95,6 +98,15 @@ namespace Tests
             Env.Exec("INSERT INTO wordxmldata (ID, fieldsid, xmldata) VALUES (@p0, @p1, @p2)", "xk", "kaputt", Xml);
             Ui.Run(() => Host.Click("btnFillFields"));
             Assert.StartsWith("Fehler beim Anbinden der XML-Datei! Bei Content-Control", Ui.Messages.Single());
+
+            // a row field whose table is not in the document
+            doc = FieldDocument("fremd");
+            Host.AddControl(doc, Word.WdContentControlType.wdContentControlText, doc.Content.Text.Length - 1, "lager[].artikel[].menge", "?");
+            doc.SaveAs2(doc.FullName);
+            Env.Exec("INSERT INTO worddir (ID, dateiname) VALUES (@p0, @p1)", "fremd", doc.FullName);
+            Env.Exec("INSERT INTO wordxmldata (ID, fieldsid, xmldata) VALUES (@p0, @p1, @p2)", "xf", "fremd", Xml);
+            Ui.Run(() => Host.Click("btnFillFields"));
+            Assert.EndsWith("(lager[].artikel[].menge)", Ui.Messages.Single());
         }
 
         [Fact]
@@ -110,6 +122,10 @@ namespace Tests
             var noTable = Host.NewDocument();
             Host.AddControl(noTable, Word.WdContentControlType.wdContentControlRichText, 0, "table(1).positionen[].posten", "leer");
             Assert.False(DokFields.GetAllCCTables(noTable, xml)[0].TableFound);
+            var wrapped = Host.NewDocument("Kopf\r"); // a control holding a heading and the table
+            var table = wrapped.Tables.Add(wrapped.Range(5, 5), 2, 2);
+            wrapped.ContentControls.Add(Word.WdContentControlType.wdContentControlRichText, wrapped.Range(0, table.Range.End)).Tag = "table(1).positionen[].posten";
+            Assert.True(DokFields.GetAllCCTables(wrapped, xml)[0].TableFound);
         }
 
         [Fact]
@@ -267,6 +283,16 @@ namespace Tests
             Assert.Equal("Mit freundlichen Grüßen\r", module.Content.Text);
             Assert.Equal(Path.GetFullPath(Path.Combine(Env.ModulesDir, "Gruss.docx")), module.FullName);
             Assert.True(TextModules.IsTextModuleDocument(module));
+
+            // changed, and saving it is cancelled: nothing is loaded over the text
+            Host.App.Selection.TypeText("Ihr ");
+            Ui.Run(() => Host.Click("btnTextbausteinLaden"), form => Ui.Click(form, "btnCancel"), form =>
+            {
+                Ui.SelectRow(Ui.Find<DataGridView>(form, "gridTextbausteine"), "Kurzname", "Gruss");
+                Ui.Click(form, "btnOK");
+            });
+            Assert.Equal("Soll der aktuelle Textbaustein gespeichert werden?", Ui.Messages.Single());
+            Assert.Contains("Ihr ", module.Content.Text);
         }
 
         [Fact]
@@ -298,7 +324,10 @@ namespace Tests
             Assert.Equal("Soll der aktuelle Textbaustein gespeichert werden?", Ui.Messages.Single());
             Assert.True(File.Exists(Path.Combine(Env.ModulesDir, "Anrede.docx")));
             Host.App.Selection.TypeText(" und Kinder");
-            Ui.Run(() => Host.Click("btnTextbausteinSpeichern"), save);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // Word's version "16.0" is no French number
+            try { Ui.Run(() => Host.Click("btnTextbausteinSpeichern"), save); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Equal(1, QueryTools.GetInt("SELECT COUNT(*) FROM textbausteine WHERE kurz = 'Anrede'"));
             Assert.Equal("WORD", QueryTools.GetString("SELECT destapp FROM textbausteine WHERE dateiname = 'Anrede.docx'"));
             var reopened = Host.App.Documents.Open(Path.Combine(Env.ModulesDir, "Anrede.docx"));
@@ -314,8 +343,7 @@ namespace Tests
         {
             Host.NewDocument("Brief");
             Ui.Run(() => Host.Click("btnTextbausteinSpeichern"));
-            Assert.Equal(new[] { "Bei dem aktiven Text handelt es sich nicht um einen Textbaustein!",
-                "Das aktive Dokumentenfenster kann nicht für die Eingabe von Textbausteinen genutzt werden!\nBitte wechseln Sie in ein neues leeres Fenster." }, Ui.Messages);
+            Assert.Equal("Bei dem aktiven Text handelt es sich nicht um einen Textbaustein!", Ui.Messages.Single());
         }
 
         [Fact]

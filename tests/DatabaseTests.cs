@@ -105,6 +105,8 @@ namespace Tests
             Assert.False(QueryTools.ColumnExists("typen", "neu"));
             Assert.True(QueryTools.CreateColumn("typen", "neu", "INT"));
             Assert.True(QueryTools.ColumnExists("typen", "neu"));
+            Assert.Throws<KCDbException>(() => QueryTools.CreateColumn("fehlt", "neu", "INT"));
+            Assert.False(QueryTools.CreateIndex("fehlt", "ix_fehlt", "txt"));
             Assert.True(QueryTools.CreateIndex("typen", "ix_typen_txt", "txt"));
             Assert.True(QueryTools.IndexExists("typen", "ix_typen_txt"));
             Assert.True(QueryTools.DropIndex("typen", "ix_typen_txt"));
@@ -118,6 +120,10 @@ namespace Tests
             string key = QueryTools.CopyDataRow("typen", QueryTools.GetDataRow("typen", "ID", "q1"), "ID");
             Assert.Equal("eins", QueryTools.GetString("SELECT txt FROM typen WHERE ID = " + Strop.AQS(key)));
             Assert.Equal(new DateTime(2026, 1, 2), QueryTools.GetDate("SELECT datum FROM typen WHERE ID = " + Strop.AQS(key)));
+            Env.Exec("CREATE TABLE gross (ID NVARCHAR(50) PRIMARY KEY, anzahl BIGINT)");
+            Env.Exec("INSERT INTO gross (ID, anzahl) VALUES ('g1', 5000000000)");
+            key = QueryTools.CopyDataRow("gross", QueryTools.GetDataRow("gross", "ID", "g1"), "ID");
+            Assert.Equal("5000000000", QueryTools.GetString("SELECT anzahl FROM gross WHERE ID = " + Strop.AQS(key)));
 
             Env.Exec("INSERT INTO eltern (ID) VALUES (@p0)", "e1");
             Env.Exec("INSERT INTO kind (ID, elternid) VALUES (@p0, @p1)", "k1", "e1");
@@ -127,6 +133,9 @@ namespace Tests
 
             DateTime? now = QueryTools.GetServerTime();
             Assert.True(Math.Abs((now.Value - DateTime.Now).TotalSeconds) < 5);
+            Assert.Equal(DateTime.Today, GeneralTools.GetToday());
+            var source = new DBSource(DBSource.SQLSERVERCON) { ConStr = Env.ConnectionString, CommandTimeout = -1 };
+            Assert.Equal(30, source.NewDbDataAdapter("SELECT 1").SelectCommand.CommandTimeout);
         }
 
         [Fact]
@@ -149,6 +158,23 @@ namespace Tests
             finally { locking.UserLogout(); }
             Thread.Sleep(400);
             Assert.Equal(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM recordlocking WHERE mitarbeiter = 'anna'")));
+
+            // two sessions log in, the second logs out: only its own lock goes (each waits for its first refresh)
+            var first = new LockData("dora", 60000, 600000, "M1");
+            first.UserLogin();
+            first.autoEvent.WaitOne();
+            var second = new LockData("emil", 60000, 600000, "M1");
+            second.UserLogin();
+            second.autoEvent.WaitOne();
+            second.UserLogout();
+            Assert.Equal(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM recordlocking WHERE mitarbeiter = 'emil'")));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM recordlocking WHERE mitarbeiter = 'dora'")));
+            first.UserLogout();
+
+            // an empty id adds no comma to the refresh
+            Env.Exec("INSERT INTO recordlocking (id, dataid, mitarbeiter, zeitstempel, beginn) VALUES (@p0, @p0, @p1, @p2, @p2)", "u1", "carl", DateTime.Now.AddMinutes(-1));
+            new UpdateDB(TimeSpan.Zero, new List<string> { "", "u1" }, 60000, "M1").StatusUpdate(new AutoResetEvent(false));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM recordlocking WHERE id = 'u1' AND zeitstempel > beginn")));
         }
 
         private static bool Wait(Func<bool> condition)
@@ -173,6 +199,25 @@ namespace Tests
             Assert.Equal("document.l7neu|4", WordTable.GetTag("100." + (highest + 1) + "|4"));
             Assert.Equal(string.Empty, WordTable.GetTag(null));
             Assert.True(WordTable.TranslationsAdded);
+
+            // an empty table: the first code is 100
+            var rows = QueryTools.GetDataTable("SELECT Tag, Kuerzel FROM WordCCTagTranslate");
+            Env.Exec("DELETE FROM WordCCTagTranslate");
+            Reload();
+            try { Assert.Equal("100", WordTable.GetWordChiffre("l7leer")); }
+            finally
+            {
+                Env.Exec("DELETE FROM WordCCTagTranslate");
+                foreach (DataRow row in rows.Rows) Env.Exec("INSERT INTO WordCCTagTranslate (Tag, Kuerzel) VALUES (@p0, @p1)", row["Tag"], row["Kuerzel"]);
+                Reload();
+            }
+        }
+
+        /// <summary>Makes WordTable read the translation table again.</summary>
+        private static void Reload()
+        {
+            foreach (string field in new[] { "translationTable", "tagToChiffre", "chiffreToTag" })
+                typeof(WordTable).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
     }
 
@@ -225,6 +270,11 @@ namespace Tests
             Assert.Equal(3, wt.AlterTableRow(Data(), "", used));
             tags = table.Elements<TableRow>().Skip(1).Select(r => r.Descendants<Tag>().Single().Val.Value).ToList();
             Assert.Equal(new List<string> { "positionen.posten[1].name", "positionen.posten[2].art", "positionen.posten[3].art" }, tags);
+
+            // a condition whose path finds no node in the data is ignored
+            wt = new WordTable("positionen[].posten", new Table(new TableRow(), Row("positionen[1].posten[].name")),
+                new List<Condition> { Cond(Condition.Kontexts.ZeileAusblenden, 0, "positionen[].posten[].rabatt", Condition.Operators.gleich, "1") });
+            Assert.Equal(3, wt.AlterTableRow(Data(), "1", used));
         }
 
         [Fact]
@@ -255,6 +305,7 @@ namespace Tests
             Assert.Equal("Menge", back.DisplayParameter);
             Assert.Equal("5", back.Value);
             Assert.Equal("2:  Dieses Feld, wenn Parameter: 'Menge' größer: '5' ist.", back.ToString());
+            Assert.Equal(back.ToString(), string.Format("{0}", back));
             Assert.False(Condition.IsValidChiffre("00§x|1"));
             Assert.False(Condition.IsValidChiffre("10abc|1§x"));
             Assert.False(Condition.IsValidChiffre("10abc§x|1|2"));
@@ -276,6 +327,7 @@ namespace Tests
             Assert.True(empty.ValueHitsCondition(""));
             Assert.False(empty.ValueHitsCondition("x"));
             Assert.False(empty.ValueHitsCondition(null));
+            Assert.True(empty.ValueHitsCondition(DBNull.Value));
         }
     }
 }

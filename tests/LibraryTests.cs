@@ -37,6 +37,11 @@ namespace Tests
             Assert.True(CfgFileAccess.cfgWriteString(ini, "Datenbank", "Server", "srv01"));
             Assert.Equal("ACCESS", CfgFileAccess.cfgReadString(ini, "Datenbank", "ServerTyp", "?"));
             Assert.Equal("srv01", CfgFileAccess.cfgReadString(ini, "Datenbank", "Server", "?"));
+            using (new FileStream(ini, FileMode.Open, FileAccess.Read, FileShare.Read)) // Save cannot write
+            {
+                Assert.False(CfgFileAccess.cfgWriteString(ini, "Datenbank", "Port", "1"));
+                Assert.False(CfgFileOldAccess.cfgWriteString(ini, "Datenbank", "Port", "1"));
+            }
         }
 
         [Fact]
@@ -69,14 +74,15 @@ namespace Tests
         [Fact]
         public void CfgFileOld_ExportsToXml_AndRefusesMissingFile()
         {
-            string f = NewFile("[Allgemein]\nName=Wert\nLeer=\nSpannung=230\n");
+            string f = NewFile("[Allgemein]\nName=Wert\nLeer=\nSpannung=230\nFirma=Meier & <Sohn>\n");
             var cfg = new CfgFileOld(f);
             cfg.commentValue("Allgemein", "Spannung", false);
             XmlDocument xml = cfg.exportToXml();
             Assert.Equal("test", xml.DocumentElement.Name);
             Assert.Equal("Wert", xml.SelectSingleNode("/test/Allgemein/Name").InnerText);
             Assert.Null(xml.SelectSingleNode("/test/Allgemein/Leer"));
-            Assert.Equal(1, xml.SelectSingleNode("/test/Allgemein").ChildNodes.Count);
+            Assert.Equal("Meier & <Sohn>", xml.SelectSingleNode("/test/Allgemein/Firma").InnerText);
+            Assert.Equal(2, xml.SelectSingleNode("/test/Allgemein").ChildNodes.Count);
             Assert.Throws<IOException>(() => new CfgFileOld(f + ".fehlt"));
         }
     }
@@ -87,11 +93,12 @@ namespace Tests
         public void CsvReader_ReadsQuotedFieldsAndBuildsTable()
         {
             string f = Path.Combine(Env.Dir, "import.csv");
-            File.WriteAllText(f, "Name;Text;Menge\n\"Müller; Sohn\";\"sagt \"\"Hallo\"\"\";3\nSchmidt;\"zwei\nZeilen\";\n", Encoding.UTF8);
+            File.WriteAllText(f, "Name;Text;Menge\n\"Müller; Sohn\";\"sagt \"\"Hallo\"\"\";3\nSchmidt;\"zwei\nZeilen\";\nBrett 2\"x4;Holz;5\n", Encoding.UTF8);
             var csv = new CSVReader(f, Encoding.UTF8);
             Assert.True(csv.Read());
             Assert.Equal(new[] { "Name", "Text", "Menge" }, csv.Felder);
-            Assert.Equal(2, csv.Zeilen.Count);
+            Assert.Equal(3, csv.Zeilen.Count);
+            Assert.Equal(new List<string> { "Brett 2\"x4", "Holz", "5" }, csv.Zeilen[2]);
             Assert.Equal("Müller; Sohn", csv.GetField("name", csv.Zeilen[0]));
             Assert.Equal("sagt \"Hallo\"", csv.GetField("Text", csv.Zeilen[0]));
             Assert.Equal("zwei\nZeilen", csv.GetField("Text", csv.Zeilen[1]));
@@ -132,6 +139,12 @@ namespace Tests
             Assert.Throws<KCDbException>(() => new SqlFloatField("x,5").FieldValue);
             Assert.Equal("1234.5", new SqlFloatField("1.234,5").FieldValue);
             Assert.Equal("NULL", new SqlIntField("").FieldValue);
+            Assert.Equal("NULL", new SqlDateField("31.04.2026").FieldValue);
+            Assert.Equal("NULL", new SqlTimeField("05.03.2026 24:00:00").FieldValue);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try { Assert.Equal("1.5", new SqlFloatField(1.5).FieldValue); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 
@@ -152,6 +165,7 @@ namespace Tests
             Assert.Equal("/document/positionen[1]/posten[1]/menge", path.CurrentXPath);
             Assert.Equal("/document/positionen[1]/posten[2]/menge", path.Next());
             Assert.Equal("/document/positionen[2]/posten[1]/menge", path.Next());
+            Assert.Equal("/document/positionen[1]/posten[1]/menge", path.Next()); // only nodes of the same name count
             path.SetIndices("2|1");
             var copy = path.Clone();
             Assert.Equal(path.CurrentXPath, copy.CurrentXPath);
@@ -170,6 +184,7 @@ namespace Tests
             Assert.Equal("/document/positionen[1]/posten[1]/menge", moved.CurrentXPath);
             var kept = new XMLPathWithIndices("positionen[5].posten[1].menge", '.', Data(), false);
             Assert.Equal("/document/positionen[5]/posten[1]/menge", kept.CurrentXPath);
+            Assert.Equal("/document/fehlt[1]/x", new XMLPathWithIndices("fehlt[3].x", '.', Data(), true).CurrentXPath);
         }
 
         [Fact]
@@ -178,6 +193,9 @@ namespace Tests
             Assert.Equal(new List<string> { "1", "2" }, XMLTabellenTagFinder.BuildTabellenIndicesChiffre(Data(), "table(1).positionen[].posten"));
             Assert.Equal(new List<string> { "1|1", "1|2", "2|1" }, XMLTabellenTagFinder.BuildTabellenIndicesChiffre(Data(), "table.positionen[].posten[].menge"));
             Assert.Empty(XMLTabellenTagFinder.BuildTabellenIndicesChiffre(Data(), "table(1).positionen[].fehlt"));
+            var tables = new XmlDocument();
+            tables.LoadXml("<document><table><x/></table><table><y/></table><table><x/></table></document>");
+            Assert.Equal(new List<string> { "1", "3" }, XMLTabellenTagFinder.BuildTabellenIndicesChiffre(tables.DocumentElement, "table[].x"));
         }
     }
 
@@ -226,6 +244,9 @@ namespace Tests
             Assert.True(FileOp.DeleteFile(f + ".bak"));
             Assert.False(FileOp.FileExists(f + ".bak"));
             Assert.Contains(f, FileOp.ListFiles(dir));
+            Assert.True(File.Exists(FileOp.DuplicateFile(f)));
+            using (new FileStream(f, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) // the source cannot be copied
+                Assert.Equal("", FileOp.DuplicateFile(f));
         }
     }
 
@@ -296,7 +317,11 @@ namespace Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             string old = Environment.CurrentDirectory;
             Environment.CurrentDirectory = dir;
-            try { Assert.Equal("ab", AssemblyReflection.Process("Tests", "ReflectionTarget", "Join", new object[] { "a", "b" })); }
+            try
+            {
+                Assert.Equal("ab", AssemblyReflection.Process("Tests", "ReflectionTarget", "Join", new object[] { "a", "b" }));
+                Assert.Equal("a", AssemblyReflection.Process("Tests", "ReflectionTarget", "Join", new object[] { "a", null }));
+            }
             finally { Environment.CurrentDirectory = old; }
         }
     }

@@ -60,7 +60,7 @@ namespace ValtaTia
 
             // Takes the first document table whose range lies inside the control; a control with
             // no table sets TableFound false.
-            List<Table> tmpList = document.Tables.Cast<Table>().Where(t => myControl.Range.InRange(t.Range)).ToList();
+            List<Table> tmpList = document.Tables.Cast<Table>().Where(t => t.Range.InRange(myControl.Range)).ToList();
             if (tmpList.Count > 0)
             {
                 myTable = tmpList[0];

@@ -29,7 +29,8 @@ namespace ValtaTia {
             ThisAddIn.IgnoreRebuild = true;
             try {
                 // Init Database
-                Settings.Instance.InitDatabaseConnection();
+                if (!Settings.Instance.InitDatabaseConnection())
+                    return;
                 string dokfilename = Settings.Instance.App.ActiveDocument.FullName;
                 DokFields fields = new DokFields();
                 if (DokFields.HasDocVars(Settings.Instance.App.ActiveDocument))
@@ -74,7 +75,7 @@ namespace ValtaTia {
                         Settings.Instance.WordVersion = version;
                         Settings.Instance.Fields.SetCCMappings4ForActiveDoc();
                         PageBreaks.ReplacePageBreaks();
-                        string ID = QueryTools.GetString($"SELECT ID FROM worddir WHERE dateiname LIKE {Strop.AQS(Settings.Instance.App.ActiveDocument.FullName)}");
+                        string ID = QueryTools.GetString($"SELECT ID FROM worddir WHERE dateiname = {Strop.AQS(Settings.Instance.App.ActiveDocument.FullName)}");
                         if (!string.IsNullOrEmpty(ID))
                         {
                             if (!QueryTools.ColumnExists("worddir", "StartValtaTia"))
@@ -186,11 +187,12 @@ namespace ValtaTia {
 
         private bool saveAsTextbaustein(string dateiname) {
             Form form = new SelectTextModule();                        
+            bool saved = false;
             ((SelectTextModule)form).ShowDialogForSave((moduleName, moduleDescription) => {
-                TextModules.SaveCurrentTextModule(moduleName, moduleDescription);
+                saved = TextModules.SaveCurrentTextModule(moduleName, moduleDescription);
                 return true;                        
             });
-            return true;
+            return saved;
         }
 
         private bool isSelectTextbausteinOpen()
@@ -209,6 +211,7 @@ namespace ValtaTia {
             if (!TextModules.IsTextModuleDocument(w))
             {
                 MessageBox.Show("Bei dem aktiven Text handelt es sich nicht um einen Textbaustein!");
+                return;
             }
             closeCurrentTextModule(true);
         }

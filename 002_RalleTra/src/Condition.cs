@@ -87,7 +87,7 @@ namespace RalleTra
         /// </summary>
         private static Dictionary<byte, string> ByteToString = new Dictionary<byte, string>{{ 0, "1: "},{ 1,"2: "},
                                                                                         {2,"3: " },{3,"4: " },{4,"5: " },{5,"6: " },{6,"7: " },{7,"8: " } };
-        public string ToString()
+        public override string ToString()
         {
             // Returns a fixed text when the encoded form does not pass IsValidChiffre.
             if (!IsValidChiffre(Chiffre))
@@ -126,7 +126,7 @@ namespace RalleTra
             }
             catch { }
 
-            string sText = ((string)sValue).Trim();
+            string sText = sValue.ToString().Trim();
             if (Value == "&lt;leer&gt;")//zwecks Chiffrierfreundlichkeit
             {
                 // The placeholder is replaced in the field itself, so a later Chiffre carries the

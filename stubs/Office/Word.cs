@@ -195,6 +195,7 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public bool InRange(Range range) { return Start >= range.Start && End <= range.End; }
+        public void Select() { Document.Application.Selection.SetRange(Start, End); }
 
         public ContentControls ContentControls
         {

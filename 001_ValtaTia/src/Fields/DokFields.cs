@@ -25,9 +25,7 @@ namespace ValtaTia.Fields
 
         public bool ReadFieldsFromKC(string filename)
         {
-            // The file name is used as a LIKE pattern, so wildcard characters in it can match
-            // several rows.
-            string fieldsid = QueryTools.GetString("SELECT ID FROM worddir WHERE dateiname LIKE " + Strop.AQS(filename));
+            string fieldsid = QueryTools.GetString("SELECT ID FROM worddir WHERE dateiname = " + Strop.AQS(filename));
 
             // Hier wird der XML-Textbaustein aus KC geholt:
             if (string.IsNullOrEmpty(fieldsid)) 
@@ -38,14 +36,14 @@ namespace ValtaTia.Fields
             else
             {
                 // den Inhalt vorher vorhandener XML-DATEI löschen (sonst werden die Daten aus ALTER DATEI gezogen!):
-                foreach (Microsoft.Office.Core.CustomXMLPart current in Settings.Instance.App.ActiveDocument.CustomXMLParts)
+                // The parts are listed first, as deleting while iterating the COM collection would
+                // skip the next part.
+                foreach (Microsoft.Office.Core.CustomXMLPart current in Settings.Instance.App.ActiveDocument.CustomXMLParts.Cast<Microsoft.Office.Core.CustomXMLPart>().ToList())
                 {
                     // Only parts with this exact UTF-16 declaration are removed, so they are taken
                     // to be parts this add-in added earlier; other custom XML parts stay.
                     if (current.XML.StartsWith("<?xml version=\"1.0\" encoding=\"utf-16\"?>"))
                     {
-                        // Deleting while iterating the COM collection can skip the next part; any
-                        // part left over would still be an earlier, outdated copy.
                         current.Delete();
                     }
                 }
@@ -198,12 +196,12 @@ namespace ValtaTia.Fields
                 string tag = WordTable.GetTag(current.Tag);
 
                 // GetTag returning its input unchanged is taken to mean the translation table is
-                // missing; the loop then stops, but the method still returns true and leaves
-                // already bound controls bound.
+                // missing; the method then stops and reports the failure, leaving already bound
+                // controls bound.
                 if (tag == current.Tag)
                 {
                     MessageBox.Show("Übersetzungstabelle WordCCTagTranslate wurde nicht gefunden!");
-                    break;
+                    return false;
                 }
 
                 else
@@ -246,11 +244,9 @@ namespace ValtaTia.Fields
                                 {
                                     int index = xmlTabellenXPaths.Count;
                                     // Scans backward for the last earlier table XPath equal to
-                                    // xmlTable; the loop stops at index 0 without comparing it, so
-                                    // a match at 0 and no match both end with index 0, and an
-                                    // empty list leaves index at -1, which fails the range check
-                                    // below.
-                                    while (--index > 0 && xmlTabellenXPaths[index] != xmlTable) { ; }
+                                    // xmlTable; no match leaves index at -1, which fails the range
+                                    // check below.
+                                    while (--index >= 0 && xmlTabellenXPaths[index] != xmlTable) { ; }
 
                                     // Relies on xmlTabellenXPaths and xmlTabellen sharing
                                     // positions, which holds only when each table control comes
@@ -318,9 +314,9 @@ namespace ValtaTia.Fields
             ContentControl tblCC = getMostCloseContainingRTCC(sRange);
             if (tblCC == null)
                 return string.Empty;
-            // Skips the closing ')' and the character after it; throws when the tag is shorter
-            // than that, and a tag with no ')' gives up its first character.
-            return tblCC.Tag.Substring(tblCC.Tag.IndexOf(')') + 2);
+            // Skips the closing ')' and the character after it, giving "" when nothing follows; a
+            // tag with no ')' gives up its first character.
+            return tblCC.Tag.Substring(Math.Min(tblCC.Tag.IndexOf(')') + 2, tblCC.Tag.Length));
         }
 
         public static bool HasDocVars(Document doc)
@@ -382,7 +378,7 @@ namespace ValtaTia.Fields
                     tc.Range.Borders.OutsideLineStyle = WdLineStyle.wdLineStyleSingle;
                     tc.Range.Borders.InsideLineStyle = WdLineStyle.wdLineStyleInset;
                     tc.Range.ParagraphFormat.LineSpacingRule = WdLineSpacing.wdLineSpaceExactly;
-                    Settings.Instance.App.ActiveDocument.Range(tc.Range.End, tc.Range.End);
+                    Settings.Instance.App.ActiveDocument.Range(tc.Range.End, tc.Range.End).Select();
                 }
                 Settings.Instance.App.ActiveDocument.Fields.Update();
                 return true;

@@ -150,7 +150,7 @@ namespace ValtaTia.Fields
 
             // An existing row with the same file name is reused, so saving under a known name
             // updates that entry instead of adding another.
-            string id = QueryTools.GetString("SELECT ID from textbausteine WHERE dateiname LIKE " + Strop.AQS(dname));
+            string id = QueryTools.GetString("SELECT ID from textbausteine WHERE dateiname = " + Strop.AQS(dname));
 
             SqlHelper sh = new SqlHelper();
             sh["modename"] = new SqlField("DOKS");
@@ -166,10 +166,9 @@ namespace ValtaTia.Fields
 
             QueryTools.ExecSQL(sh.InsertOrUpdate("textbausteine","ID",id));
 
-            // Version is parsed with the current culture, and SaveAs2 is used from 140.0 upward.
-            // Example: a version string of "15.0" gives 15.0, which is below 140.0 and so takes
-            // the SaveAs branch.
-            if (double.Parse(Settings.Instance.App.Version) < 140.0)
+            // SaveAs2 exists from Word 2010 (version "14.0") upward; the version is read in the
+            // invariant culture, so "15.0" gives 15.0 whatever the user's culture.
+            if (double.Parse(Settings.Instance.App.Version, System.Globalization.CultureInfo.InvariantCulture) < 14.0)
                 CurrentWindow.SaveAs(GetFullRealFileName(dname));
 
             else

@@ -21,8 +21,8 @@ namespace ValtaTia.Tables
 		private ContentControl ccObject;
 		private string ccTag;
 		/// <summary>
-		/// Strips the keyword prefix ending in ")" plus one further character; with no ")" IndexOf
-		/// gives -1, so the first character is dropped.
+		/// Strips the keyword prefix ending in ")" plus one further character, giving "" when nothing
+		/// follows; with no ")" IndexOf gives -1, so the first character is dropped.
 		/// </summary>
 		private string ccTagWithoutKeyword
 		{
@@ -32,7 +32,7 @@ namespace ValtaTia.Tables
 				if (ccTag.Length >= 2)
 				{
 					// ccTag.IndexOf()+2: geht ab der Position nach der schließenden runden Klammer ")" bis zum Ende des gesamten ccTag-Strings
-					return ccTag.Substring(ccTag.IndexOf(')') + 2);
+					return ccTag.Substring(Math.Min(ccTag.IndexOf(')') + 2, ccTag.Length));
 				}
 				else
 				{

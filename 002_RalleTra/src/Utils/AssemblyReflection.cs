@@ -35,7 +35,8 @@ namespace RalleTra.Utils
 
                     count++;
                 }
-                mi = classType.GetMethod(methodName, parameterTypeForTheMethod);
+                // A null argument has no type, so the method is then found by its name alone.
+                mi = Array.IndexOf(parameterTypeForTheMethod, null) >= 0 ? classType.GetMethod(methodName) : classType.GetMethod(methodName, parameterTypeForTheMethod);
                 ci = classType.GetConstructor(Type.EmptyTypes);
                 InvokeClass = ci.Invoke(null);
                 returnValue = mi.Invoke(InvokeClass, parameterForTheMethod);

@@ -93,7 +93,8 @@ namespace RalleTra.Utils
                 }
                 else
                 {
-                    if (csvLine.Substring(0, 1) == "\"") {
+                    // A quote ends or doubles only inside a quoted field; in an unquoted one it is text.
+                    if (wrap && csvLine.Substring(0, 1) == "\"") {
                         if (csvLine.Length >= 2 && csvLine.Substring(1, 1) == "\"") {
                             value = value + "\"";
                             csvLine = csvLine.Substring(2);

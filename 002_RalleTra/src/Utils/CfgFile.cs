@@ -392,8 +392,8 @@ namespace RalleTra.Utils
 
         /// <summary>
         /// Sections and keys become element names, so a name that is not a valid XML name makes
-        /// CreateElement throw. Values are assigned as InnerXml, so markup in a value becomes child
-        /// nodes. Entries before the first section are attached to the root.
+        /// CreateElement throw. Values are assigned as text, so markup characters in a value stay
+        /// as they are. Entries before the first section are attached to the root.
         /// </summary>
         public XmlDocument exportToXml()
         {
@@ -417,7 +417,7 @@ namespace RalleTra.Utils
                 else if (mEntry.Success)
                 {
                     XmlElement xmlNew = xmlDoc.CreateElement(mEntry.Groups["entry"].Value.Trim());
-                    xmlNew.InnerXml = mEntry.Groups["value"].Value.Trim();
+                    xmlNew.InnerText = mEntry.Groups["value"].Value.Trim();
                     if (xmlCaption == null)
                         xmlRoot.AppendChild(xmlNew);
                     else
@@ -478,7 +478,7 @@ namespace RalleTra.Utils
                 ret = cfg.setValue(sectionName, keyName, value, false);
                 cfg.Save();
             }
-            catch { }
+            catch { ret = false; }
 
             return ret;
         }

@@ -125,7 +125,7 @@ namespace RalleTra.Utils
                 // Any exception, including one from Save, returns false.
                 ci.Save();
             }
-            catch { }
+            catch { ret = false; }
             return ret;
         }
 
@@ -134,19 +134,19 @@ namespace RalleTra.Utils
             List<string> emptyRes = new List<string>();
             try
             {
-                // The section comes back as NUL-separated key=value lines and is cut at 2048
-                // bytes. ASCII decoding turns non-ASCII bytes into '?'.
+                // The section comes back as NUL-separated key=value lines in the system ANSI code
+                // page and is cut at 2048 bytes.
                 byte[] tb = new byte[2048];
                 GetPrivateProfileSection(sectionName, tb, 2048, filename);
-                string str = Encoding.ASCII.GetString(tb);
+                string str = Encoding.Default.GetString(tb);
                 string[] aa = str.Trim('\0').Split('\0');
                 List<string> l = new List<string>();
                 foreach (string s in aa)
                 {
-                    // An empty or missing section leaves one empty entry with no '=', so Substring
-                    // throws and the catch returns an empty list. The same happens when any line
-                    // lacks '='.
-                    l.Add(s.Substring(0, s.IndexOf("=")));
+                    // An empty or missing section leaves one empty entry with no '='; such a line,
+                    // like one cut at the end of the buffer, is no key and is skipped.
+                    if (s.IndexOf("=") > 0)
+                        l.Add(s.Substring(0, s.IndexOf("=")));
                 }
                 return l;
             }

@@ -291,7 +291,9 @@ namespace RalleTra.Utils {
                     Result = FileStr.PfadLang(pfad) + DupeName + string.Format(" - Kopie ({0})", cnt) + Extension;
                     cnt++;
                 }
-                CopyFile(oldFilename, Result);
+                // A failed copy gives "", as a missing source does.
+                if (!CopyFile(oldFilename, Result))
+                    Result = "";
             }
             return Result;
         }

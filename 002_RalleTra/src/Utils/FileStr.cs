@@ -269,7 +269,7 @@ namespace RalleTra.Utils {
         }
 
         public int GetHashCode(string s) {
-            return s.GetHashCode();
+            return Strop.Normiere(s).GetHashCode();
         }
 
     }

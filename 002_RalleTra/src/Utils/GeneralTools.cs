@@ -110,11 +110,10 @@ namespace RalleTra.Utils {
 
         public static DateTime GetToday() {
             DateTime? serverTime = QueryTools.GetServerTime();
-            // Without a server time, the local date is used; a server value is not trimmed to
-            // midnight.
+            // Without a server time, the local date is used; either way the time is midnight.
             if (serverTime == null)
                 return DateTime.Today;
-            return serverTime.Value;
+            return serverTime.Value.Date;
         }
 
         public static DateTime GetStartOfMonth(DateTime DateTime) {

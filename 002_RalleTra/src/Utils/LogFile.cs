@@ -103,13 +103,13 @@ namespace RalleTra.Utils
 				if (file.Length >= 10485760) // 10 MB
 				{
 
-					// The trailing 1, 2 or 3 characters of the name are cut off and replaced by
-					// the counter. This expects the name to end in as many digits as the previous
-					// counter had, as in app3 becoming app4.log.
+					// The previous counter, as many digits as it had, is cut off the name and
+					// replaced by the new one, as in app3 becoming app4.log; the first file has no
+					// counter, so app becomes app1.log.
 					if (logCount < 10)
 					{
 						fname = FileStr.NurName(debugfile);
-						string firstPart = fname.Substring(0, fname.Length - 1);
+						string firstPart = fname.Substring(0, fname.Length - (logCount > 1 ? 1 : 0));
 						
 						debugfile = file.Directory + "\\" + firstPart + logCount + ".log";
 						logCount++;
@@ -117,7 +117,7 @@ namespace RalleTra.Utils
 					else if (logCount > 9 && logCount < 100)
 					{
 						fname = FileStr.NurName(debugfile);
-						string firstPart = fname.Substring(0, fname.Length - 2);
+						string firstPart = fname.Substring(0, fname.Length - (logCount > 10 ? 2 : 1));
 						
 						debugfile = file.Directory + "\\" + firstPart + logCount + ".log";
 						logCount++;
@@ -125,7 +125,7 @@ namespace RalleTra.Utils
 					else
 					{
 						fname = FileStr.NurName(debugfile);
-						string firstPart = fname.Substring(0, fname.Length - 3);
+						string firstPart = fname.Substring(0, fname.Length - (logCount > 100 ? 3 : 2));
 
 						debugfile = file.Directory + "\\" + firstPart + logCount + ".log";
 						logCount++;

@@ -16,7 +16,7 @@ namespace RalleTra.Utils
         {
             TimeSpan ts = this.Elapsed;
             string currentTime;
-            currentTime = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", ts.Hours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
+            currentTime = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", (int)ts.TotalHours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
             return currentTime;
         }
 
@@ -30,8 +30,9 @@ namespace RalleTra.Utils
         {
             if (globalStopWatch == null)
                 globalStopWatch = new StopwatchHelper();
+            // Braces in the message are text, not format items.
             if (msg != "")
-                msg += " ";
+                msg = msg.Replace("{", "{{").Replace("}", "}}") + " ";
             globalStopWatch.DebugWrite(msg + "{0}");
         }
 

@@ -87,7 +87,7 @@ namespace RalleTra.Utils
             TimeSpan pastTicks = DateTime.Now - d1;
 
             string SCID = String.Format("{0}", DateTime.Today.Day + 100 * DateTime.Today.Month + 10000 * DateTime.Today.Year);
-            string ticks = String.Format("{0}", pastTicks.Ticks);
+            string ticks = String.Format("{0:000000000000}", pastTicks.Ticks);
             SCID += ticks.Substring(0, Math.Min(ticks.Length - 2, 7)); // 7 Pos
             SCID = SCID.ToUpper();
             return SCID;
@@ -102,11 +102,14 @@ namespace RalleTra.Utils
         /// <returns></returns>
         public static string GetUniqueSCID()
         {
-            string SCID = getSCID();
-            while (oldSCID.Equals(SCID))
-                SCID = getSCID();
-            oldSCID = SCID;
-            return SCID;
+            lock (thisLock)
+            {
+                string SCID = getSCID();
+                while (oldSCID.Equals(SCID))
+                    SCID = getSCID();
+                oldSCID = SCID;
+                return SCID;
+            }
         }
 
         const string U64 = "qwertzuiopasdfghjklyxcvbnm.QWERTZUIOPASDFGHJKLYXCVBNM$0123456789";

@@ -258,8 +258,8 @@ namespace RalleTra.Utils
 
             // Chiffres are taken in the sorted key order, so the last key is treated as the
             // highest; this depends on chiffreToTag and tagToChiffre holding the same number of
-            // entries.
-            string highestChiffre = ChiffreToTag.Keys.ToList()[TagToChiffre.Count - 1];
+            // entries. An empty table starts the codes at 100, the first of three digits.
+            string highestChiffre = TagToChiffre.Count > 0 ? ChiffreToTag.Keys.ToList()[TagToChiffre.Count - 1] : "99";
             int highestNumber = 0;
             try
             {
@@ -421,8 +421,9 @@ namespace RalleTra.Utils
                     }
                     aktuell.SetIndices(sXMLPathIndices);
                     XmlNode node2 = sXMLDoc.SelectSingleNode(aktuell.CurrentXPath);
-                    string value2 = node2.InnerText;
-                    // Any single row condition that is hit hides the row.
+                    // A condition path with no matching node is ignored, as in AlterTable. Any
+                    // single row condition that is hit hides the row.
+                    string value2 = node2?.InnerText;
                     if (rCon.ValueHitsCondition(value2)) rowNecessary = false;
                 }
 
@@ -446,7 +447,7 @@ namespace RalleTra.Utils
                                 sXMLPathIndices = pathInTemplate.CurrentIndicesChiffre + "|" + sXMLPathIndices;
                             }
                             aktuell.SetIndices(sXMLPathIndices);
-                            if (pCon.ValueHitsCondition(sXMLDoc.SelectSingleNode(aktuell.CurrentXPath).InnerText))
+                            if (pCon.ValueHitsCondition(sXMLDoc.SelectSingleNode(aktuell.CurrentXPath)?.InnerText))
                             {
                                 prototypeNumber = pCon.PrototypNummer;
                                 break;

@@ -147,9 +147,9 @@ namespace RalleTra.Utils {
             foreach (int i in indicatedNodesIndicesDescending()) {
                 int childCount=0;
                 // XPath(i, 0, ...) covers nodes 0..i-1, so this counts the children of node i's
-                // parent. Every child node counts, not only those with node i's name. If the query
-                // fails or finds nothing, the count is 0, which forces a rollover at this level.
-                try{ childCount = xmlDoc.SelectSingleNode(XPath(i, 0, OutputPrefix), xmlManager).ChildNodes.Count; }
+                // parent that carry node i's name. If the query fails or finds nothing, the count
+                // is 0, which forces a rollover at this level.
+                try{ childCount = xmlDoc.SelectSingleNode(XPath(i, 0, OutputPrefix), xmlManager).SelectNodes(Namespace + nodes[i], xmlManager).Count; }
                 catch { childCount=0; }
                 // Positions start at indexBase. With base 1 and position 3, stepping needs more
                 // than 3 children.
@@ -246,7 +246,8 @@ namespace RalleTra.Utils {
         #region helper
         /// <summary>
         /// Steps with Next until the path matches something in the document. It stops once the
-        /// stepping comes back round to the starting path, so it cannot loop forever.
+        /// stepping comes back round to the starting path, or, after it has wrapped to the index
+        /// base, back round to that, so it cannot loop forever.
         /// </summary>
         void indicesToFirstNode() { // in case if indices not valid set them to first (e.g. after changing origin)
             if (indices == null || indices.Count == 0)
@@ -256,6 +257,8 @@ namespace RalleTra.Utils {
                 Next();
                 if (CurrentXPath == first) // we iterate over complete xpath with everything indicted=0 recalling
                     return;
+                if (indices.All(index => index == indexBase)) // every cycle of Next passes the base
+                    first = CurrentXPath;
             }
         }
         IEnumerable indicatedNodesIndicesDescending() {
@@ -278,7 +281,7 @@ namespace RalleTra.Utils {
                 if (nodeIsIndicated(i))
                     indicatedCount++;
                 if (sNodeIndex == i) // n indicates node in all nodes (Attention: indicatedCount might differ from Count)
-                    return indices[indicatedCount]; // i != indicatedCount
+                    return nodeIsIndicated(i) ? indices[indicatedCount] : 0; // i != indicatedCount
             }
             return 0;
         }
@@ -292,7 +295,8 @@ namespace RalleTra.Utils {
                 if (nodeIsIndicated(i))
                     indicatedCount++;
                 if (sNodeIndex == i) { // sNode indicates node in all nodes (Attention: indicatedCount might differ from Count)
-                    indices[indicatedCount] = sValue; // i != indicatedCount
+                    if (nodeIsIndicated(i)) // a node without index has no position to set
+                        indices[indicatedCount] = sValue; // i != indicatedCount
                     return;
                 }
             }

@@ -112,8 +112,8 @@ namespace RalleTra.Utils
                 {
                     int indexZerlegterTag = 0;
                     // A leading part starting with "table" stands for the root element "document"
-                    // and is not added as a step.
-                    if (ZerlegterTag[0].StartsWith(TAG_TABLE))
+                    // and is not added as a step, unless it is itself the repeated part ("table[]").
+                    if (ZerlegterTag[0].StartsWith(TAG_TABLE) && !ZerlegterTag[0].Contains("[]"))
                     {
                         tabellenSuchXPath = TAG_DOCUMENT; // erster index von ZerlegtenTag kann auch "Table..." enthalten
                         indexZerlegterTag++;
@@ -155,7 +155,7 @@ namespace RalleTra.Utils
                 if (ZerlegterTag.Count > 0)
                 {
                     int indexZerlegterTag = 0;
-                    if (ZerlegterTag[0].StartsWith(TAG_TABLE))
+                    if (ZerlegterTag[0].StartsWith(TAG_TABLE) && !ZerlegterTag[0].Contains("[]"))
                     {
                         tagSuchXPath = TAG_DOCUMENT; // erster index von ZerlegtenTag kann auch "Table..." enthalten
                         indexZerlegterTag++;

@@ -108,6 +108,8 @@ namespace RalleTra.Utils.DB
 
         private DbDataAdapter setDbDataAdapterCommandTimeout(DbDataAdapter dataAdapter)
         {
+            // -1 keeps the provider's default timeout, as in NewDbCommand.
+            if (CommandTimeout == -1) return dataAdapter;
             if (dataAdapter != null && dataAdapter.SelectCommand != null) dataAdapter.SelectCommand.CommandTimeout = CommandTimeout; 
             if (dataAdapter != null && dataAdapter.InsertCommand != null) dataAdapter.InsertCommand.CommandTimeout = CommandTimeout;
             if (dataAdapter != null && dataAdapter.UpdateCommand != null) dataAdapter.UpdateCommand.CommandTimeout = CommandTimeout;

@@ -15,6 +15,10 @@ namespace RalleTra.Utils.DB
 		/// </summary>
 		private TimeSpan ThreadInterval;
 		private Timer stateTimer;
+		/// <summary>
+		/// The dataID of this instance's own lock row.
+		/// </summary>
+		private string dataID;
 
 		/// <summary>
 		/// Der sperrende Mitarbeiter
@@ -61,6 +65,9 @@ namespace RalleTra.Utils.DB
 			// refreshed by already running timers too.
 			UpdateDB Updater = new UpdateDB(ThreadInterval, ids, TimeOut, Mandant);
 			tcb = new TimerCallback(Updater.StatusUpdate);
+			// A second login replaces the running timer of the first.
+			if (stateTimer != null)
+				stateTimer.Dispose();
 			// The first refresh runs at once (due time 0) and then every interval.
 			stateTimer = new Timer(tcb, autoEvent, 0, (int)ThreadInterval.TotalMilliseconds);
 		}
@@ -74,7 +81,7 @@ namespace RalleTra.Utils.DB
 		public void UserLogin()
 		{
 			// The dataID, not the row id, is what the refresher and logout use to find this lock.
-			string dataID = Strop.GetUniqueID();
+			dataID = Strop.GetUniqueID();
 			ids.Add(dataID);
 			SqlHelper sql1 = setRecordLockingItems(dataID);
 			QueryTools.ExecSQL(sql1.Insert("recordlocking"));
@@ -89,11 +96,10 @@ namespace RalleTra.Utils.DB
 				TimerStoped();
 
 			string sql = "";
-			if (ids != null && ids.Count > 0)
+			if (ids != null && ids.Remove(dataID))
 			{
-				// Only the first id in the shared list is deleted, and the list itself is left
-				// unchanged.
-				sql = string.Format("delete from recordlocking where dataID = {0}", Strop.AQS(ids[0]));
+				// Only this instance's own id is deleted and taken out of the shared list.
+				sql = string.Format("delete from recordlocking where dataID = {0}", Strop.AQS(dataID));
 				QueryTools.ExecSQL(sql);
 			}
 		}

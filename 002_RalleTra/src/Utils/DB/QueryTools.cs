@@ -553,9 +553,9 @@ namespace RalleTra.Utils.DB
             }
             else return false;
             //Plausibilität:
-            if (std < 0 || std > 24) return false;
-            else if (min < 0 || min > 60) return false;
-            else if (sek < 0 || sek > 60) return false;
+            if (std < 0 || std > 23) return false;
+            else if (min < 0 || min > 59) return false;
+            else if (sek < 0 || sek > 59) return false;
             else return true;
         }
         private static bool parseDatum(String datum, out Int32 t, out Int32 m, out Int32 j)
@@ -593,7 +593,7 @@ namespace RalleTra.Utils.DB
                     else j = j + 2000;
                 }
 
-                return true; //<<< Rückgabe
+                return t <= DateTime.DaysInMonth(j, m); //<<< Rückgabe
             }
         }
 
@@ -861,7 +861,7 @@ namespace RalleTra.Utils.DB
                     else if (colt.DataType == typeof(decimal)) sh[colt.ColumnName] = new SqlFloatField(((val as decimal?) == null) ? (double?)null : (double?)(val as decimal?));
                     else if (colt.DataType == typeof(bool)) sh[colt.ColumnName] = new SqlBoolField((bool)val);
                     else if (colt.DataType == typeof(int)) { strval = val.ToString();  sh[colt.ColumnName] = new SqlIntField(Int32.Parse(strval)); }
-                    else { sh[colt.ColumnName] = new SqlField(val as string); }
+                    else { sh[colt.ColumnName] = new SqlField(Convert.ToString(val, CultureInfo.InvariantCulture)); }
                 }
             }
             sh[keyfield] = new SqlField(key);
@@ -953,9 +953,12 @@ namespace RalleTra.Utils.DB
             else
             {
                 String lSql = "CREATE INDEX " + indexName + " ON " + tableName + " (" + indexFieldList + ")";
+                bool FSE = FireSQLExceptions;
 
                 try
                 {
+                    //Fehler provozieren
+                    FireSQLExceptions = true;
                     ExecSQL(lSql);
                 }
                 catch (SqlException)
@@ -967,6 +970,11 @@ namespace RalleTra.Utils.DB
                 {
                     //Aus welchem Grund auch immer, haben wir den Index nicht anlegen können. Wahrscheinlich kann man es aus irgendeinem grund (auch für Read-only Zugriffe) nicht machen oder auch der ODBC-Treiber kann es nicht
                     return false;
+                }
+                finally
+                {
+                    //Wiederherstellung
+                    FireSQLExceptions = FSE;
                 }
                 return true;
             }
@@ -988,11 +996,10 @@ namespace RalleTra.Utils.DB
         {
             try
             {
-                DbCommand command = Datasource.NewDbCommand("select top 1 * from " + tableName);
-
-                DbDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo);
-                DataTable myColumns = reader.GetSchemaTable();
-                reader.Close();
+                DataTable myColumns;
+                using (DbCommand command = Datasource.NewDbCommand("select top 1 * from " + tableName))
+                using (DbDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo))
+                    myColumns = reader.GetSchemaTable();
 
                 DataRow[] dr = myColumns.Select("ColumnName=" + Strop.AQS(keyColumn));
 
@@ -1016,8 +1023,11 @@ namespace RalleTra.Utils.DB
         {
             bool success = false;
             int tries = 10;
+            bool FSE = FireSQLExceptions;
             try
             {
+                //Fehler provozieren
+                FireSQLExceptions = true;
                 do
                 {
                     try
@@ -1038,6 +1048,11 @@ namespace RalleTra.Utils.DB
             catch
             {
                 throw;
+            }
+            finally
+            {
+                //Wiederherstellung
+                FireSQLExceptions = FSE;
             }
             return success;
         }

@@ -86,9 +86,9 @@ namespace RalleTra.Utils.DB {
 
         public SqlFloatField(double? content)
             : base("") {
-            // A null value gives an empty string. Otherwise the current culture picks the decimal
-            // separator, so 1.5 may become "1,5".
-            this.Content = content.ToString();
+            // A null value gives an empty string. Otherwise the value is written in German form,
+            // 1.5 as "1,5", which is the form that the float type's ToSQL reads.
+            this.Content = string.Format(System.Globalization.CultureInfo.GetCultureInfo("de-DE"), "{0}", content);
             this.Typ = new SQLFieldType {FieldType = SQLFieldType.FIELDTYPES.FT_FLOAT};
         }
     }

@@ -27,13 +27,13 @@ namespace RalleTra.Utils.DB
 			string res = string.Empty;
 			foreach (string id in ids)
 			{
-				if (id != string.Empty)
-					res += Strop.AQS(id);
+				if (id == string.Empty)
+					continue;
 
-				// The comparison is by value, so an id equal to the last one gets no comma after
-				// it.
-				if (id != ids.Last())
+				// A comma goes only between values.
+				if (res != string.Empty)
 					res += ",";
+				res += Strop.AQS(id);
 			}
 			return res;
 		}

@@ -37,7 +37,9 @@ namespace RalleTra.Utils.StaticTools
                         if (propertyDescriptor.GetValue(source) != pDescriptor.GetValue(dataItem))
                         {
                             pDescriptor.SetValue(dataItem, propertyDescriptor.GetValue(source));
-                            numMovedFields++;
+                            // once a property has failed, the result stays -1
+                            if (numMovedFields >= 0)
+                                numMovedFields++;
                         }
                     }
                     catch
