@@ -9,11 +9,11 @@ dotnet build "$root/ValtaTia.slnx" -nologo -v q
 data="$HOME/BELSAVIA"
 mkdir -p "$data/Textbausteine"
 if ! (exec 3<>/dev/tcp/127.0.0.1/14330) 2> /dev/null; then
-  nohup mono "$root/stubs/SqlServer/bin/Debug/net48/SqlServer.exe" 14330 "$data/belsavia.db" "$root/001_ValtaTia/db/schema.sql" > "$data/sqlserver.log" 2>&1 &
+  nohup mono "$root/stubs/SqlServer/bin/Debug/net48/SqlServer.exe" 14330 "$data/belsavia.db" "$root/ValtaTia/db/schema.sql" > "$data/sqlserver.log" 2>&1 &
   for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/14330) 2> /dev/null && break; sleep 0.2; done
 fi
 settings="${XDG_CONFIG_HOME:-$HOME/.config}/BELSAVIA"
 mkdir -p "$settings"
-[ -e "$settings/KC_3Party.ini" ] || cp "$root/001_ValtaTia/KC_3Party.ini" "$settings/"
-host=(mono "$root/stubs/WordHost/bin/Debug/net48/WordHost.exe" "$root/001_ValtaTia/bin/Debug/net48/ValtaTia.dll" "$@")
+[ -e "$settings/KC_3Party.ini" ] || cp "$root/ValtaTia/KC_3Party.ini" "$settings/"
+host=(mono "$root/stubs/WordHost/bin/Debug/net48/WordHost.exe" "$root/ValtaTia/bin/Debug/net48/ValtaTia.dll" "$@")
 if [ -n "${DISPLAY:-}" ]; then "${host[@]}"; else xvfb-run -a "${host[@]}"; fi
