@@ -55,11 +55,11 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_FillFields_ShowsTheDataAndMarksTheDocument()
+        public void FillFields_ShowsTheDataAndMarksTheDocument()
         {
-            var doc = FieldDocument("J1");
-            Env.Exec("INSERT INTO worddir (ID, dateiname) VALUES (@p0, @p1)", "j1", doc.FullName);
-            Env.Exec("INSERT INTO wordxmldata (ID, fieldsid, xmldata) VALUES (@p0, @p1, @p2)", "x1", "j1", Xml);
+            var doc = FieldDocument("felder");
+            Env.Exec("INSERT INTO worddir (ID, dateiname) VALUES (@p0, @p1)", "felder", doc.FullName);
+            Env.Exec("INSERT INTO wordxmldata (ID, fieldsid, xmldata) VALUES (@p0, @p1, @p2)", "x1", "felder", Xml);
             doc.CustomXMLParts.Add(Xml.Replace("Neubau", "Alt"));
             doc.CustomXMLParts.Add(Xml.Replace("Neubau", "Alt"));
             Ui.Run(() => Host.Click("btnFillFields"));
@@ -71,15 +71,15 @@ namespace Tests
             Assert.DoesNotContain("$$$", doc.Content.Text);
             Assert.Equal(2, doc.Content.Text.Count(c => c == '\f'));
             Assert.StartsWith("Projekt: Neubau Halle 3\rSeite 1\r\fSeite 2\r\fSeite 3\r", doc.Content.Text);
-            Assert.Equal(2, QueryTools.GetInt("SELECT StartValtaTia FROM worddir WHERE ID = 'j1'"));
+            Assert.Equal(2, QueryTools.GetInt("SELECT StartValtaTia FROM worddir WHERE ID = 'felder'"));
             Assert.Equal("100", WordTable.GetWordChiffre("document"));
             Assert.True(WordTable.GetTag(Host.Control(doc, "projekt.name").Tag) == "projekt.name" && Host.Control(doc, "projekt.name").Tag != "projekt.name");
         }
 
         [Fact]
-        public void J1_FillFields_WithoutDataRow_TellsTheUserAndChangesNothing()
+        public void FillFields_WithoutDataRow_TellsTheUserAndChangesNothing()
         {
-            var doc = FieldDocument("J1ohne");
+            var doc = FieldDocument("ohneDaten");
             string before = doc.Content.Text;
             Ui.Run(() => Host.Click("btnFillFields"));
             Assert.Single(Ui.Messages);
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_FeldEditor_InsertsFieldsTablesAndModules()
+        public void FeldEditor_InsertsFieldsTablesAndModules()
         {
             var doc = Host.NewDocument("Anfang ");
             Host.Click("btnFeldEditor");
@@ -166,7 +166,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_ConditionEditor_KeepsConditionsWithTheDocument()
+        public void ConditionEditor_KeepsConditionsWithTheDocument()
         {
             var doc = Host.NewDocument("Feld: ");
             var cc = Host.AddControl(doc, Word.WdContentControlType.wdContentControlText, 6, WordTable.GetWordChiffre("projekt.name"), "Projektname");
@@ -190,7 +190,7 @@ namespace Tests
             });
             Assert.StartsWith("Die Bedingung ist ungültig", Ui.Messages.Single());
 
-            string saved = Path.Combine(Env.Dir, "J3.docx");
+            string saved = Path.Combine(Env.Dir, "bedingungen.docx");
             doc.SaveAs2(saved);
             using (var pkg = WordprocessingDocument.Open(saved, false))
             {
@@ -222,7 +222,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_ConditionEditor_OffersRowParametersForTables()
+        public void ConditionEditor_OffersRowParametersForTables()
         {
             var doc = Host.NewDocument();
             Host.App.Selection.SetRange(0, 0);
@@ -247,7 +247,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_New_CreatesAMarkedTextModuleDocument()
+        public void New_CreatesAMarkedTextModuleDocument()
         {
             Ui.Run(() => Host.Click("btnTextbausteinNeu"));
             var doc = Host.App.ActiveDocument;
@@ -259,10 +259,10 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_Load_InsertsAModuleOrReplacesATextModule()
+        public void Load_InsertsAModuleOrReplacesATextModule()
         {
             var doc = Host.NewDocument("Text ");
-            doc.SaveAs2(Path.Combine(Env.Dir, "J5.docx"));
+            doc.SaveAs2(Path.Combine(Env.Dir, "laden.docx"));
             Ui.Run(() => Host.Click("btnTextbausteinLaden"), form =>
             {
                 var grid = Ui.Find<DataGridView>(form, "gridTextbausteine");
@@ -296,7 +296,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_Load_ReportsAMissingFile()
+        public void Load_ReportsAMissingFile()
         {
             Env.Exec("INSERT INTO textbausteine (ID, kurz, beschreibung, dateiname, destapp) VALUES ('weg', 'Weg', 'ohne Datei', 'Weg.docx', 'WORD')");
             Host.NewDocument("Text");
@@ -310,7 +310,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_Save_StoresTheModuleOnceUnderItsName()
+        public void Save_StoresTheModuleOnceUnderItsName()
         {
             Ui.Run(() => Host.Click("btnTextbausteinNeu"));
             Host.App.Selection.TypeText("Sehr geehrte Damen und Herren");
@@ -339,7 +339,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_Save_RefusesADocumentThatIsNoTextModule()
+        public void Save_RefusesADocumentThatIsNoTextModule()
         {
             Host.NewDocument("Brief");
             Ui.Run(() => Host.Click("btnTextbausteinSpeichern"));
@@ -347,7 +347,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_Info_ShowsTheVersion()
+        public void Info_ShowsTheVersion()
         {
             Ui.Run(() => Host.Click("btnInfo"));
             Assert.Equal("PlugIn für BelsaviaControl.\nVersion: 1.0.0.0", Ui.Messages.Single());

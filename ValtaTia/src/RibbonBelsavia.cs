@@ -73,7 +73,7 @@ namespace ValtaTia {
                                 break;
                         }
                         Settings.Instance.WordVersion = version;
-                        Settings.Instance.Fields.SetCCMappings4ForActiveDoc();
+                        Settings.Instance.Fields.SetCCMappingsForActiveDoc();
                         PageBreaks.ReplacePageBreaks();
                         string ID = QueryTools.GetString($"SELECT ID FROM worddir WHERE dateiname = {Strop.AQS(Settings.Instance.App.ActiveDocument.FullName)}");
                         if (!string.IsNullOrEmpty(ID))

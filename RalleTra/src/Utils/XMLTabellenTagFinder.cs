@@ -250,14 +250,14 @@ namespace RalleTra.Utils
                                 XmlNode tabelle = tabellen[index];
                                 // Each table node gets its own finder with the rest tag, which is
                                 // how nested "[]" levels are handled.
-                                XMLTabellenTagFinder _attr = new XMLTabellenTagFinder();
-                                _attr.Dokument = tabelle;
-                                _attr.TabellenTag = RestTag;
-								if (_attr.TagGefunden)
+                                XMLTabellenTagFinder finder = new XMLTabellenTagFinder();
+                                finder.Dokument = tabelle;
+                                finder.TabellenTag = RestTag;
+								if (finder.TagGefunden)
 								{
 									// Keys are zero-based node positions. Positions without a
 									// match are left out.
-									indicesDict.Add(index, _attr);
+									indicesDict.Add(index, finder);
 								}
                             }
                         }

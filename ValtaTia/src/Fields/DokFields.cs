@@ -48,7 +48,7 @@ namespace ValtaTia.Fields
                     }
                 }
 
-                // Kept in a static field so SetCCMappings4ForActiveDoc can add the same data to
+                // Kept in a static field so SetCCMappingsForActiveDoc can add the same data to
                 // the document later; the last call wins across all instances.
                 xml = data;
 
@@ -163,7 +163,7 @@ namespace ValtaTia.Fields
 
         #endregion private methods
 
-        public bool SetCCMappings4ForActiveDoc()  // Bindung der Daten aus CCTGParts an Content-Controls. Der Tragschritt!
+        public bool SetCCMappingsForActiveDoc()  // Bindung der Daten aus CCTGParts an Content-Controls. Der Tragschritt!
         {
             Document sDoc = Settings.Instance.App.ActiveDocument;
             Microsoft.Office.Core.CustomXMLPart mPart = null;

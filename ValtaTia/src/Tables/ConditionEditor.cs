@@ -58,7 +58,7 @@ namespace ValtaTia.Tables
 		/// <summary>
 		/// Gibt die aktuell im DataGridView gewählte Condition zurück.
 		/// </summary>
-		private Condition actualCondition
+		private Condition selectedCondition
 		{
 			get
 			{
@@ -181,7 +181,7 @@ namespace ValtaTia.Tables
 			// beim Löschen wechselt die Auswahl, bevor die Zeile aus dem Grid entfernt ist
 			if (dgvConditionViewer.Rows.Count != lstConditions.Count)
 				return;
-			Condition cond = actualCondition;
+			Condition cond = selectedCondition;
 			if (cond == null)
 				return;
 			if (ccObject.Type == WdContentControlType.wdContentControlRichText)
