@@ -78,9 +78,9 @@ namespace ValtaTia {
                         string ID = QueryTools.GetString($"SELECT ID FROM worddir WHERE dateiname = {Strop.AQS(Settings.Instance.App.ActiveDocument.FullName)}");
                         if (!string.IsNullOrEmpty(ID))
                         {
-                            if (!QueryTools.ColumnExists("worddir", "StartValtaTia"))
+                            if (!QueryTools.ColumnExists(Constants.TBL_DIR, "StartValtaTia"))
                             {
-                                QueryTools.CreateColumn("worddir", "StartValtaTia", "INT");
+                                QueryTools.CreateColumn(Constants.TBL_DIR, "StartValtaTia", "INT");
                             }
                             QueryTools.ExecSQL($"UPDATE worddir SET StartValtaTia = 2 where id = {Strop.AQS(ID)}");
                         }

@@ -39,7 +39,7 @@ namespace ValtaTia.Fields
         private static void setupSearchParams()
         {
             Utils.Settings.Instance.App.Selection.Find.ClearFormatting();
-            Utils.Settings.Instance.App.Selection.Find.Text = "$$$";
+            Utils.Settings.Instance.App.Selection.Find.Text = Utils.Constants.PAGEBREAK_CHARACTERS;
             Utils.Settings.Instance.App.Selection.Find.Forward = true;
             Utils.Settings.Instance.App.Selection.Find.Format = false;
             // Wrapping continues past the end, so the loop ends only once no marker remains.

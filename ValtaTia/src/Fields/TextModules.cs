@@ -164,7 +164,7 @@ namespace ValtaTia.Fields
                 id = Strop.GetUniqueID();
             sh["ID"] = new SqlField(id);
 
-            QueryTools.ExecSQL(sh.InsertOrUpdate("textbausteine","ID",id));
+            QueryTools.ExecSQL(sh.InsertOrUpdate(Constants.TBL_TEXTBAUSTEINE,"ID",id));
 
             // SaveAs2 exists from Word 2010 (version "14.0") upward; the version is read in the
             // invariant culture, so "15.0" gives 15.0 whatever the user's culture.

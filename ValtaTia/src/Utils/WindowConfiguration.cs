@@ -245,7 +245,7 @@ namespace ValtaTia.Utils
 
                 // Only Normal (0) and Maximized (2) are restored. Minimized or any other number
                 // falls back to Normal.
-                if ((valueNum != 0) && (valueNum != 2))
+                if ((_windowState != FormWindowState.Normal) && (_windowState != FormWindowState.Maximized))
                 {
                     _windowState = FormWindowState.Normal;
                 }

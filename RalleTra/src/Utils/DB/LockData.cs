@@ -84,7 +84,7 @@ namespace RalleTra.Utils.DB
 			dataID = Strop.GetUniqueID();
 			ids.Add(dataID);
 			SqlHelper sql1 = setRecordLockingItems(dataID);
-			QueryTools.ExecSQL(sql1.Insert("recordlocking"));
+			QueryTools.ExecSQL(sql1.Insert(Constants.LOCKING_TABLE));
 			threadingTimerStarten(ThreadInterval);
 		}
 		/// <summary>
@@ -127,7 +127,7 @@ namespace RalleTra.Utils.DB
 			// The stationname= and mandant= tokens are parsed back by automatedUnlock. Their
 			// spelling and the spaces around them must stay as they are.
 			SQLCommandLoginuser = string.Format("update {0} set anzahlanmeldungen = anzahlanmeldungen-1 where userid = {1} and stationname={2} and mandant={3}",
-												"loginuser", Strop.AQS(Mitarbeiter), Strop.AQS(rechnername), Strop.AQS(Mandant));
+												Constants.LOGINUSER_TABLE, Strop.AQS(Mitarbeiter), Strop.AQS(rechnername), Strop.AQS(Mandant));
 			sql1["sqlcommand"] = new SqlField(SQLCommandLoginuser);
 			return sql1;
 		}

@@ -599,7 +599,7 @@ namespace RalleTra.Utils.DB
 
         public static string GetSQLBoolStr(Boolean boolWert)
         {
-            return GetSQLBoolStr(boolWert? 1:0);
+            return GetSQLBoolStr(boolWert ? SQL_TRUE : SQL_FALSE);
         }
 
         public static string GetSQLBoolStr(Int32 boolWert)
@@ -822,9 +822,9 @@ namespace RalleTra.Utils.DB
         public static int ServerConnectionType()
         {
             if (SQL_SERVER_TYPE == SQL_SERVER_TYPE_ACCESS || SQL_SERVER_TYPE == SQL_SERVER_TYPE_USEOLE || FORCE_OLEDB) 
-                return 1;
+                return DBSource.OLECON;
             else 
-                return 2;
+                return DBSource.SQLSERVERCON;
         }
         #endregion
 

@@ -30,7 +30,7 @@ namespace RalleTra.Utils.DB
 			// rows stamped before 11:59:30. The released time is serverTime, and type 'A' marks
 			// the release as automatic.
 			string sqlUpdate = string.Format(@"update {0} set unlocked = {1}, unlockedtype = 'A' where zeitstempel < {2} and unlocked is null",
-																			 "recordlocking",
+																			 Constants.LOCKING_TABLE,
 																			 QueryTools.GetSQLDateTimeStr(serverTime),
 																			 QueryTools.GetSQLDateTimeStr(serverTime.AddMilliseconds(-timeout)));
 			// This must run before the select below, so locks released just now are processed in
@@ -256,8 +256,8 @@ namespace RalleTra.Utils.DB
 		{
 			// Only the prefix of the new id is kept as the cut-off value.
 			string datum = Strop.GetUniqueID().Substring(0, 8);
-			int resultLoginUser = QueryTools.ExecSQL(string.Format("DELETE FROM {0} WHERE id < {1}", "loginuser", Strop.AQS(datum)));
-			int resultRecordLocking = QueryTools.ExecSQL(string.Format("DELETE FROM {0} WHERE id < {1}", "recordlocking", Strop.AQS(datum)));
+			int resultLoginUser = QueryTools.ExecSQL(string.Format("DELETE FROM {0} WHERE id < {1}", Constants.LOGINUSER_TABLE, Strop.AQS(datum)));
+			int resultRecordLocking = QueryTools.ExecSQL(string.Format("DELETE FROM {0} WHERE id < {1}", Constants.LOCKING_TABLE, Strop.AQS(datum)));
 			if (resultLoginUser > 0 || resultRecordLocking > 0)
 				return true;
 			return false;

@@ -121,7 +121,7 @@ namespace RalleTra.Utils.DB
 			if (!string.IsNullOrEmpty(ids))
 			{
 				string sqlUpdateZeitstempelFuerRecords = string.Format(@"update {0} set zeitstempel = {1} where dataid in ( {2} )",
-															"recordlocking",
+															Constants.LOCKING_TABLE,
 															 QueryTools.GetSQLDateTimeStr(serverTime),
 															 ids);
 				// Without ids, the count passed in is returned unchanged.
