@@ -92,9 +92,7 @@ namespace RalleTra
             // Returns a fixed text when the encoded form does not pass IsValidChiffre.
             if (!IsValidChiffre(Chiffre))
                 return "Keine gültige Bedingung";
-            String tmp = string.Empty;
-            tmp = ByteToString[PrototypNummer]+ " ";
-            return tmp + KontextToString[Kontext] + " Parameter: '" + DisplayParameter + "' " + OperatorToString[Operator] + ": '" + Value.ToString() + "' ist.";
+            return ByteToString[PrototypNummer] + " " + KontextToString[Kontext] + " Parameter: '" + DisplayParameter + "' " + OperatorToString[Operator] + ": '" + Value.ToString() + "' ist.";
         }
 
         public bool ValueHitsCondition(object sValue)
@@ -109,7 +107,7 @@ namespace RalleTra
                 // Both sides are parsed as numbers with the current culture after removing '€' and
                 // spaces. If either parse fails, only gleich and ungleich compare as trimmed text,
                 // and kleiner and größer give false.
-                dblCmp1 = double.Parse(Value.ToString().Replace("€", "").Replace(" ", ""));
+                dblCmp1 = double.Parse(Value.Replace("€", "").Replace(" ", ""));
                 dblCmp2 = double.Parse(sValue.ToString().Replace("€", "").Replace(" ", ""));
 
                 switch (Operator)

@@ -40,7 +40,7 @@ namespace ValtaTia {
                     }
                     else {
                         string version = "";
-                        switch (Settings.Instance.App.Version.ToString()) {
+                        switch (Settings.Instance.App.Version) {
                             case "7.0":
                                 version = "95";
                                 break;
@@ -113,13 +113,12 @@ namespace ValtaTia {
                 if (!closeCurrentTextModule(true))
                     return;
 
-            Form form = new SelectTextModule();            
-            ((SelectTextModule)form).ShowDialogForLoad(moduleName => {
+            SelectTextModule form = new SelectTextModule();            
+            form.ShowDialogForLoad(moduleName => {
                 string f;
                 if (TextModules.IsTextModuleDocument(TextModules.CurrentWindow)) {
                     // copy only temp file
                     bool kill = false;
-                    f = moduleName;
                     f = TextModules.GetFullRealFileName(moduleName);
                     if (Strop.Same(f, TextModules.CurrentWindow.FullName)) {
                         string newname = FileStr.TempPath() + Strop.GetUniqueID() + FileStr.NurExt(f);
@@ -142,7 +141,6 @@ namespace ValtaTia {
                         FileOp.DeleteFile(f);
                 }else {
                     // load
-                    f = moduleName;
                     f = TextModules.GetFullRealFileName(moduleName);
                     Settings.Instance.App.Selection.InsertFile(f, "", false, false, false);
                 }
@@ -186,9 +184,9 @@ namespace ValtaTia {
         }
 
         private bool saveAsTextbaustein(string dateiname) {
-            Form form = new SelectTextModule();                        
+            SelectTextModule form = new SelectTextModule();                        
             bool saved = false;
-            ((SelectTextModule)form).ShowDialogForSave((moduleName, moduleDescription) => {
+            form.ShowDialogForSave((moduleName, moduleDescription) => {
                 saved = TextModules.SaveCurrentTextModule(moduleName, moduleDescription);
                 return true;                        
             });
@@ -264,7 +262,7 @@ namespace ValtaTia {
         private void btnInfo_Click(object sender, RibbonControlEventArgs e)
         {
 
-            MessageBox.Show(string.Format("PlugIn für BelsaviaControl.\nVersion: " + Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+            MessageBox.Show("PlugIn für BelsaviaControl.\nVersion: " + Assembly.GetExecutingAssembly().GetName().Version.ToString());
         }
 
         public Microsoft.Office.Interop.Word.Application Application {

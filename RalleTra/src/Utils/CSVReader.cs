@@ -168,8 +168,7 @@ namespace RalleTra.Utils
             var index = Felder.FindIndex(x => Strop.Same(x, feld));
             // A field name not in the header (index -1), or a row too short for it, gives null.
             if (zeile.Count > index && index >= 0) {
-                String result = zeile[index];
-                return result;
+                return zeile[index];
             }
             else return null;
         }
@@ -188,8 +187,7 @@ namespace RalleTra.Utils
             DataTable dt = new DataTable();
             foreach (var col in Felder)
             {
-                var fieldname = col;
-                dt.Columns.Add(fieldname, typeof(string));
+                dt.Columns.Add(col, typeof(string));
             }
 
             foreach (var line in Zeilen)

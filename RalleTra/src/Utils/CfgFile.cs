@@ -220,7 +220,7 @@ namespace RalleTra.Utils
 
         public bool HasEntry(string caption, string entry, bool caseSensitiv)
         {
-            return SearchEntryLine(caption, entry, caseSensitiv) >= 0 ? true : false;
+            return SearchEntryLine(caption, entry, caseSensitiv) >= 0;
         }
 
         public string getValue(string Caption, string Entry, bool CaseSensitive)

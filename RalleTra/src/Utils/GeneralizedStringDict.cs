@@ -19,7 +19,7 @@ namespace RalleTra.Utils {
     		get {
 				string k2=Strop.Normiere(k);
 				T ret;
-				if (items.TryGetValue(k2,out ret)==true) return ret;
+				if (items.TryGetValue(k2,out ret)) return ret;
 				return default(T);
 			}
 

@@ -33,9 +33,9 @@ namespace RalleTra.Utils
 
             //Ganzzahlige Teilung und Reststimmen ermitteln
             dQuotenList = new List<double>();
-            foreach (object dBetrag in Input)
+            foreach (double dBetrag in Input)
             {
-                dArgument = (double)dBetrag;
+                dArgument = dBetrag;
                 dQuotenList.Add(dArgument * dDivider);
             }
 
@@ -53,9 +53,9 @@ namespace RalleTra.Utils
             dGanzzahlList = new List<double>();
             dRestList = new List<double>();
 
-            foreach (object dBetrag in dQuotenList)
+            foreach (double dBetrag in dQuotenList)
             {
-                dArgument = (double)dBetrag;
+                dArgument = dBetrag;
                 dGanzzahlMin = Math.Truncate(dArgument * Factor) / Factor;
                 dGanzzahlList.Add(dGanzzahlMin);
 
@@ -94,20 +94,18 @@ namespace RalleTra.Utils
 
         public static double RundeKaufm(double betrag, int nk)
         {
-            decimal bf = (decimal)(double)betrag;
-            return (double)(double)Math.Round(bf, nk, MidpointRounding.AwayFromZero);
+            decimal bf = (decimal)betrag;
+            return (double)Math.Round(bf, nk, MidpointRounding.AwayFromZero);
         }
 
         public static bool InEpsilon(double zahl1, double zahl2, double epsilon)
         {
-            bool ret = Math.Abs(zahl1 - zahl2) < Math.Abs(epsilon);
-            return ret;
+            return Math.Abs(zahl1 - zahl2) < Math.Abs(epsilon);
         }
 
         public static bool DoubleGleich(double zahl1, double zahl2)
         {
-            bool ret = InEpsilon(zahl1, zahl2, DELTA_DOUBLE_GLEICH);
-            return ret;
+            return InEpsilon(zahl1, zahl2, DELTA_DOUBLE_GLEICH);
         }
 
     }

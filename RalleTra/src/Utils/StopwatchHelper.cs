@@ -15,9 +15,7 @@ namespace RalleTra.Utils
         public string ElapsedTime()
         {
             TimeSpan ts = this.Elapsed;
-            string currentTime;
-            currentTime = String.Format("{0:00}:{1:00}:{2:00}.{3:00}", (int)ts.TotalHours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
-            return currentTime;
+            return String.Format("{0:00}:{1:00}:{2:00}.{3:00}", (int)ts.TotalHours, ts.Minutes, ts.Seconds, ts.Milliseconds / 10);
         }
 
         public void DebugWrite(string addText = "{0}")

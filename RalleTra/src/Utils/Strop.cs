@@ -572,11 +572,11 @@ namespace RalleTra.Utils
             }
 
             if (zahl > 0)
-                return (posFormat == "@") == true ? "" : String.Format(posFormat, zahl);
+                return (posFormat == "@") ? "" : String.Format(posFormat, zahl);
             else if (zahl == 0)
-                return (zeroFormat == "@") == true ? "" : String.Format(zeroFormat, zahl);
+                return (zeroFormat == "@") ? "" : String.Format(zeroFormat, zahl);
             else
-                return (negFormat == "@") == true ? "" : String.Format(negFormat, zahl);
+                return (negFormat == "@") ? "" : String.Format(negFormat, zahl);
         }
 
         public static string Multi(char c, int count)

@@ -467,10 +467,10 @@ namespace RalleTra.Utils
                             // and tables avoid it.
                             int key = int.Parse(Strop.GetUniqueID().Substring(10, 9));
                             while (sUsedIDs.Contains(key)) key = int.Parse(Strop.GetUniqueID().Substring(10, 9));
-                            ((SdtId)sdt.GetFirstChild<SdtProperties>().GetFirstChild<SdtId>()).Val = key;
+                            sdt.GetFirstChild<SdtProperties>().GetFirstChild<SdtId>().Val = key;
 
                             Tag seTag = sdt.GetFirstChild<SdtProperties>().GetFirstChild<Tag>();
-                            okTag = ((StringType)seTag).Val.Value;
+                            okTag = seTag.Val.Value;
                             // The tag index is the number of the output row, not the data
                             // position, because skipped nodes leave gaps in the data.
                             sdt.GetFirstChild<SdtProperties>().GetFirstChild<Tag>().Val.Value = setIndexInTagValue(okTag, addedRows + 1);
@@ -562,7 +562,7 @@ namespace RalleTra.Utils
                     if (result != "")
                     {
                         // Conditions are separated by '#'; each piece builds one Condition.
-                        List<string> temp = result.ToString().Split('#').ToList();
+                        List<string> temp = result.Split('#').ToList();
                         foreach (string bed in temp)
                         {
                             Conditions.Add(new Condition(bed));

@@ -107,8 +107,7 @@ namespace RalleTra.Utils {
                     indices.Add(sIndexbase);
                 } else if (nodes[i].Contains("[")) {
                     int parseInt = 0;
-                    var val = "";
-                    val = nodes[i].Split('[')[1];
+                    var val = nodes[i].Split('[')[1];
                     val = val.Split(']')[0];
                     // Non-numeric bracket content also falls back to the index base.
                     if (!int.TryParse(val, out parseInt)) {

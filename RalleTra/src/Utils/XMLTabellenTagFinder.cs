@@ -312,8 +312,7 @@ namespace RalleTra.Utils
         public static List<string> BuildTabellenIndicesChiffre(XmlNode dokument, string tabellenTag)
         {
 			// IndicesChiffre is set after the tag, so the result is built fresh for this tag.
-			List<string> list = new XMLTabellenTagFinder() { Dokument = dokument, TabellenTag = tabellenTag , IndicesChiffre = null}.IndicesChiffre;
-            return list;
+			return new XMLTabellenTagFinder() { Dokument = dokument, TabellenTag = tabellenTag , IndicesChiffre = null}.IndicesChiffre;
         }
 
     }

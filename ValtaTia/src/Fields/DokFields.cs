@@ -404,8 +404,7 @@ namespace ValtaTia.Fields
 
        private static int determineIndexBase(string myTag, XmlDocument sXML)
        {
-           int retVal = 1;
-           return retVal;
+           return 1;
        }
 
        public static List<CCTable> GetAllCCTables(Document sDoc, System.Xml.XmlDocument sXML)

@@ -36,7 +36,7 @@ namespace ValtaTia.Tables
 				}
 				else
 				{
-                    return ccTag.ToString();
+                    return ccTag;
 				}
 			}
 		}
@@ -275,14 +275,14 @@ namespace ValtaTia.Tables
 				{
 					// The context and operator enums are cast from combo box indexes, so their
 					// item order must match the enum values.
-					cond.Kontext = (Condition.Kontexts)(byte)cbKontext.SelectedIndex;
+					cond.Kontext = (Condition.Kontexts)cbKontext.SelectedIndex;
 				}
 				else if (ccObject.Type == WdContentControlType.wdContentControlText)
 				{
 					cond.Kontext = Condition.Kontexts.FeldAusblenden;
 				}
 
-				cond.Operator = (Condition.Operators)(byte)cbOperator.SelectedIndex;
+				cond.Operator = (Condition.Operators)cbOperator.SelectedIndex;
 				cond.DisplayParameter = cbParameter.Text;
 				cond.Value = txtValue.Text;
 				// Throws when no grid cell is selected; the selected row number also becomes

@@ -334,8 +334,7 @@ namespace RalleTra.Utils.DB
                 {
                     if (!serverTimeInitialized)
                     {
-                        DateTime? serverTime = null;
-                        serverTime = getServerTime_Access(getFilename());
+                        DateTime? serverTime = getServerTime_Access(getFilename());
                         if (serverTime != null) serverTimeDelta = (DateTime)serverTime - DateTime.Now;
                         else serverTimeDelta = new TimeSpan(0, 0, 0);
                         serverTimeInitialized = true;
@@ -467,23 +466,17 @@ namespace RalleTra.Utils.DB
             }
             else if (SQL_SERVER_TYPE == SQL_SERVER_TYPE_MSSQL)
             {
-                String Datestr = Strop.AQS(DateTime.Year + "-" + DateTime.Day + "-" + DateTime.Month);
-                return Datestr;
+                return Strop.AQS(DateTime.Year + "-" + DateTime.Day + "-" + DateTime.Month);
             }
             else return "NULL";
         }
         public static string GetSQLDoubleStr(double wert)
         {
-            String Result = "";
-            Result = wert.ToString(CultureInfo.InvariantCulture);
-
-            return Result;
+            return wert.ToString(CultureInfo.InvariantCulture);
         }
         public static string GetSQLIntStr(int wert)
         {
-            String Result = "";
-            Result = wert.ToString();
-            return Result;
+            return wert.ToString();
         }
         public static string GetSQLDateStr(String DateStr)
         {
@@ -501,8 +494,7 @@ namespace RalleTra.Utils.DB
                     }
                     else if (QueryTools.SQL_SERVER_TYPE == QueryTools.SQL_SERVER_TYPE_MSSQL)
                     {
-                        String Datestr = Strop.AQS(result.Year + "-" + result.Day + "-" + result.Month);
-                        return Datestr;
+                        return Strop.AQS(result.Year + "-" + result.Day + "-" + result.Month);
                     }
                     return GetSQLDateStr(result);
                 }
@@ -518,9 +510,8 @@ namespace RalleTra.Utils.DB
             }
             else if (SQL_SERVER_TYPE == SQL_SERVER_TYPE_MSSQL)
             {
-                String Datestr = Strop.AQS(DateTime.Year + "-" + DateTime.Day + "-" + DateTime.Month
+                return Strop.AQS(DateTime.Year + "-" + DateTime.Day + "-" + DateTime.Month
                     + " " + DateTime.Hour + ":" + DateTime.Minute + ":" + DateTime.Second);
-                return Datestr;
             }
             return "NULL";
         }
@@ -655,10 +646,7 @@ namespace RalleTra.Utils.DB
         }
         public static Int32 GetInt(String SQLCommand, Int32 Default)
         {
-            String Result;
-            Result = GetString(SQLCommand);
-
-            return GeneralTools.ToInt(Result, Default);
+            return GeneralTools.ToInt(GetString(SQLCommand), Default);
         }
         public static Double GetDouble(String SQLCommand)
         {
@@ -666,10 +654,7 @@ namespace RalleTra.Utils.DB
         }
         public static Double GetDouble(String SQLCommand, Double Default)
         {
-            String Result;
-            Result = GetString(SQLCommand);
-
-            return GeneralTools.ToDouble(Result, Default);
+            return GeneralTools.ToDouble(GetString(SQLCommand), Default);
         }
         public static String GetString(String SQLCommand)
         {
@@ -689,8 +674,7 @@ namespace RalleTra.Utils.DB
 
         public static Boolean GetBool(String SQLCommand, Boolean Default)
         {
-            Int32 tmp = GetInt(SQLCommand, Default ? SQL_TRUE : SQL_FALSE);
-            return (tmp == SQL_TRUE ? true : false);
+            return GetInt(SQLCommand, Default ? SQL_TRUE : SQL_FALSE) == SQL_TRUE;
         }
 
         public static DateTime? GetDate(String SQLCommand)
@@ -750,7 +734,7 @@ namespace RalleTra.Utils.DB
 
             foreach (DataRow dr in dtbl.Rows)
             {
-                ret.Add((String)dr[0].ToString());
+                ret.Add(dr[0].ToString());
             }
             return ret;
         }
@@ -762,7 +746,7 @@ namespace RalleTra.Utils.DB
 
             object result;
             if (reader.Read() && reader[0] != null && reader[0] != DBNull.Value)
-                result = reader[0] != null ? reader[0] : null;
+                result = reader[0];
             else
                 result = null;
             reader.Close();
@@ -848,7 +832,6 @@ namespace RalleTra.Utils.DB
         {
             String key = Strop.GetUniqueID();
             SqlHelper sh = new SqlHelper();
-            string strval;
             object val;
             foreach (System.Data.DataColumn colt in dr.Table.Columns)
             {
@@ -860,7 +843,7 @@ namespace RalleTra.Utils.DB
                     else if (colt.DataType == typeof(double)) sh[colt.ColumnName] = new SqlFloatField(val as double?);
                     else if (colt.DataType == typeof(decimal)) sh[colt.ColumnName] = new SqlFloatField(((val as decimal?) == null) ? (double?)null : (double?)(val as decimal?));
                     else if (colt.DataType == typeof(bool)) sh[colt.ColumnName] = new SqlBoolField((bool)val);
-                    else if (colt.DataType == typeof(int)) { strval = val.ToString();  sh[colt.ColumnName] = new SqlIntField(Int32.Parse(strval)); }
+                    else if (colt.DataType == typeof(int)) sh[colt.ColumnName] = new SqlIntField(Int32.Parse(val.ToString()));
                     else { sh[colt.ColumnName] = new SqlField(Convert.ToString(val, CultureInfo.InvariantCulture)); }
                 }
             }

@@ -29,14 +29,12 @@ namespace RalleTra.Utils.DB
 
         public string Insert(string tablename) {
             string fieldliste = string.Empty;
-            foreach (string fname in this.items.Keys) {
-                string fieldname = fname;
+            foreach (string fieldname in this.items.Keys) {
                 if (fieldliste != string.Empty) fieldliste+=",";
                 fieldliste+=fieldname;
             }
             string wertliste = string.Empty;
-            foreach (string fname in this.items.Keys) {
-                string fieldname = fname;
+            foreach (string fieldname in this.items.Keys) {
                 SqlField sf = this[fieldname];
                 if (wertliste != string.Empty) wertliste+=",";
                 if (sf!=null) 
@@ -45,21 +43,18 @@ namespace RalleTra.Utils.DB
                 	wertliste+= "NULL";
             }
             if (fieldliste == string.Empty) return string.Empty;
-            string ret = "insert into "+tablename+" ("+fieldliste+") values ("+wertliste+")";
-            return ret;
+            return "insert into "+tablename+" ("+fieldliste+") values ("+wertliste+")";
         }
 
         public string Update(string tablename, string condition) {
             string setliste = string.Empty;
-            foreach (string fname in this.items.Keys) {
-                string fieldname = fname;
+            foreach (string fieldname in this.items.Keys) {
                 SqlField sf = this[fieldname];
                 if (setliste != string.Empty) setliste+=",";
                 if (sf!=null) setliste+= fieldname+"="+sf.FieldValue;
                 	else setliste+=fieldname+"= NULL";
             }
-            string ret = "update "+tablename+" set "+setliste+" where "+condition;
-            return ret;
+            return "update "+tablename+" set "+setliste+" where "+condition;
         }
 
         public string Update(string tablename, string keyfield, string key) {
